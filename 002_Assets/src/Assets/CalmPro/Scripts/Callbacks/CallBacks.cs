@@ -1,0 +1,7 @@
+using UnityEngine;
+
+namespace Analytics {
+	public enum UserGenders {
+		Male, Female, Other
+	}
+}

@@ -1,0 +1,5 @@
+using UnityEngine;
+
+public class SplashCustomTime : MonoBehaviour {
+	public float visibleTime = 5f;
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class SetCameraFollowModeStoryAction : SimpleStoryAction {
+
+	public override void ExecuteAction ()
+	{
+		GameSettings.CameraSetting = GameSettings.CameraMode.FREE;
+		base.ExecuteAction ();
+	}
+
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public interface IMessageReceiver
+{
+    void OnMessage(string messageName, object args);
+}

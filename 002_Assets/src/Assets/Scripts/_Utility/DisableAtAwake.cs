@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class DisableAtAwake : MonoBehaviour
+{
+    private void Awake()
+    {
+        gameObject.SetActive(false);
+    }
+}

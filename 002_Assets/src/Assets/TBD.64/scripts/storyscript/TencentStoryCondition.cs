@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class TencentStoryCondition : StoryCondition
+{
+    public override bool IsConditionMet()
+    {
+        return false;
+    }
+}

@@ -1,0 +1,26 @@
+using UnityEngine;
+
+using CalmLib;
+
+[System.Serializable]
+public class ActionAreaID
+{
+	[SerializeField]
+	public string key;
+	[SerializeField]
+	public string storyBook;
+
+	[SerializeField] string id;
+	public string ID 
+	{
+		get { return id; }
+		internal set { id = value; }
+	}
+
+	public bool Empty
+	{
+		get {
+			return key.Length == 0;
+		}
+	}
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+using RenvoVex;
+
+public class FarmPlayerFree : PlayerStateFree
+{
+    public FarmPlayerFree()
+    {
+
+    }
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public abstract class Requirement : MonoBehaviour
+{
+	public abstract bool IsAccomplished();
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class CameraFacingBillboardHelper : MonoBehaviour {
+    void OnWillRenderObject()
+    {
+        if (cameraBillboard != null) {
+            cameraBillboard.OnWillRenderObject();
+        }
+    }
+    public CameraFacingBillboard cameraBillboard;
+}
