@@ -530,6 +530,25 @@ public partial class RallanorTextMesh : MonoBehaviour
         return false;
     }
 
+    private static bool TryParseColor(string value, out Color32 color)
+    {
+        color = new Color32(255, 255, 255, 255);
+        uint rgba;
+        if (value.Length != 7 && value.Length != 9 || value[0] != '#'
+            || !uint.TryParse(value.Substring(1), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out rgba))
+        {
+            return false;
+        }
+
+        if (value.Length == 7)
+        {
+            rgba = (rgba << 8) | 0xFF;
+        }
+
+        color = new Color32((byte)(rgba >> 24), (byte)(rgba >> 16), (byte)(rgba >> 8), (byte)rgba);
+        return true;
+    }
+
     void Update()
     {
         Material[] currentMaterials = textMaterials;
