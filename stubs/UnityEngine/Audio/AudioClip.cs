@@ -7,7 +7,7 @@ namespace UnityEngine
 
     public sealed class AudioClip : Object
     {
-        [SerializeField] float m_Length;
+        [SerializeField] float m_Length = 0f;
 
         public float length { get { return m_Length; } }
         public AudioDataLoadState loadState { get { return AudioDataLoadState.Loaded; } }
