@@ -96,7 +96,7 @@ public class FarmPlayerTrack : RenvoVex.PlayerState
         base.Update(dt);
     }
 
-    public override void ProcessInput(RenvoVex.TouchInfo touch)
+    public override void ProcessInput(TouchInfo touch)
     {
         base.ProcessInput(touch);
     }

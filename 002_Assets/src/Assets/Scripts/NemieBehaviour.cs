@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using InAnimal;
 
 public class NemieSitBehaviour : NemieBehaviour
 {

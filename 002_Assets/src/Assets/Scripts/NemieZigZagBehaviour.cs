@@ -1,5 +1,4 @@
 using UnityEngine;
-using InAnimal;
 
 public class NemieZigZagBehaviour : NemieBehaviour
 {

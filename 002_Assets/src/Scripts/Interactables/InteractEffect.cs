@@ -29,7 +29,7 @@ public class InteractEffect : InteractibleObject
 
         if (splashController != null)
         {
-           splashController.Splash(interactPos);
+           splashController.Splash(interactPos, 1f, 1f);
         }
 
         return true;

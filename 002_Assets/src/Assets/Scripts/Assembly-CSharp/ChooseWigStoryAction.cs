@@ -102,7 +102,7 @@ public class ChooseWigStoryAction : StoryAction
 			// hide existing wig
 			var equipment = actor.GetComponentInChildren<CharacterEquip> ();
 			if (equipment != null && equipment.ToyCustomize != null) {
-				equipment.ToyCustomize.UnequipItemsWithType ("hat");
+				equipment.ToyCustomize.UnequipItemsWithType ("hat", 1);
 				equipment.Reload ();
 			}
 		} else {

@@ -1,5 +1,4 @@
 using UnityEngine;
-using TipsEngine;
 using SeldeNix;
 
 public enum NemieState

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using System.Collections;
-using Localization = Cydenia.Blue.GFX.Localization;
 
 public class ExpansionFilesDownloader : MonoBehaviour
 {

@@ -15,7 +15,7 @@ namespace Storytime
 
 		[SerializeField] GUIWindow exitDialog = null;
 		[SerializeField] GUIWindow launcherDialog = null;
-		[SerializeField] Button homeButton = null;
+		[SerializeField] UnityEngine.UI.Button homeButton = null;
 
 		[SerializeField] Selectable defaultExitSelectable = null;
 		[SerializeField] Selectable defaultLauncherSelectable = null;

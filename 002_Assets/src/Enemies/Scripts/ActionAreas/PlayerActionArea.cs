@@ -1,10 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using Toys.Input;
 using Storytime;
-using Calm;
-using Calm.Input;
 
 /// <summary>
 /// An action area that the player can enter and play through course of the game.
@@ -408,7 +405,7 @@ public abstract class PlayerActionArea : MonoBehaviour
             else if (hasOpenDialog)
             {
                 // Pick a random option
-                List<UnityEngine.UI.Button> activeButtons = new List<UnityEngine.UI.Button>();
+                List<Button> activeButtons = new List<Button>();
 
                 for (int i = 0; i < choicesController.buttons.Length; ++i)
                 {

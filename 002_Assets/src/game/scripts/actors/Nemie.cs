@@ -1,7 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Jazz;
-using CalmUtilities;
 
 public sealed class Nemie : MonoBehaviour {
     public const string DraggedAnimParam = "IsDragged";

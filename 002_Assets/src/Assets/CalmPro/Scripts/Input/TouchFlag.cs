@@ -6,5 +6,6 @@ public enum TouchFlag : int
     BeginDrag = 1 << 2,
     Drag = 1 << 3,
     EndDrag = 1 << 4,
-    Cancel = 1 << 5
+    Cancel = 1 << 5,
+    TapOutside = 1 << 6
 }

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Storytime;
-using Farm;
 
 public class IAPParentOptions : GUIWindow
 {

@@ -334,7 +334,7 @@ public class MapGUIController : MonoBehaviour
                     }
                     else {
                         if (unableToTeleportAudio != null) {
-                            GlobalCustomSound.Play2DClip(unableToTeleportAudio);
+                            GlobalCustomSound.Play2DClip(unableToTeleportAudio, Vector3.zero);
                         }
                     }
                 }

@@ -31,7 +31,7 @@ public class PlayerSetStateStoryAction : StoryAction
                     playerCharacter.stateMachine.SetNewState(new FarmPlayerEmpty());
                     break;
                 case States.Idle:
-                    playerCharacter.stateMachine.SetNewState(new FarmPlayerIdle());
+                    playerCharacter.stateMachine.SetNewState(new FarmPlayerIdle(null));
                     break;
             }
         }

@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using CalmLib;
 
 [System.Serializable]
 public class ActionAreaID

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections; 
 using Storytime;
-using Calm;
 
 /// <summary>
 /// An in-app purchase store gate.
@@ -41,7 +40,7 @@ public class PaygateActionArea : PlayerActionArea
 
 	void ParentalLockComplete()
 	{
-		Storytime.StorytimeGUIController.instance.Parents.parentOptions.DisplayWindow(string.Empty);
+		StorytimeGUIController.instance.Parents.parentOptions.DisplayWindow(string.Empty);
 	}
 
 	protected override IEnumerator OnExitArea(bool toNext)
