@@ -22,6 +22,11 @@ namespace Player
         readonly List<JsonElement> input;
         readonly float frameTime, seconds;
 
+        static PlayerRun()
+        {
+            global::Player.Devices.Register();
+        }
+
         public PlayerRun(Build build)
         {
             Build = build;
@@ -34,6 +39,7 @@ namespace Player
         {
             CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
             Runtime.Reset();
+            global::Player.Devices.Reset();
             Build.Configure();
             SceneManager.Load(0, LoadSceneMode.Single);
         }

@@ -73,7 +73,9 @@ namespace UnityEngine
                     if (type.IsInstanceOfType(c))
                         list.Add(c);
             }
-            return list.ToArray();
+            Array typed = Array.CreateInstance(type, list.Count);
+            Array.Copy(list.ToArray(), typed, list.Count);
+            return (Object[])typed;
         }
 
         public static T Instantiate<T>(T original) where T : Object { return (T)Cloner.Clone(original, null); }
