@@ -34,7 +34,10 @@ namespace UnityEngine.Host
                 clone.transform.SetParent(parent, false);
             place?.Invoke(clone.transform);
             foreach (var pair in pairs)
+            {
                 CopyFields(pair.Key, pair.Value, map);
+                Fill(pair.Value, 0);
+            }
             Runtime.EndCreate();
             return (Object)map[original];
         }
@@ -80,6 +83,39 @@ namespace UnityEngine.Host
             if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
                 return Serializable(type.GetGenericArguments()[0]);
             return type.IsClass && type.IsSerializable && !type.IsGenericType && !type.IsAbstract && !(type.Namespace ?? "").StartsWith("System");
+        }
+
+        internal static void Fill(object target, int depth)
+        {
+            if (depth > 10)
+                return;
+            foreach (FieldInfo f in SerializedFields(target.GetType()))
+            {
+                Type type = f.FieldType;
+                object value = f.GetValue(target);
+                if (value == null && !typeof(Object).IsAssignableFrom(type))
+                {
+                    if (type == typeof(string))
+                        value = "";
+                    else if (type.IsArray)
+                        value = Array.CreateInstance(type.GetElementType(), 0);
+                    else
+                        value = Activator.CreateInstance(type, true);
+                    f.SetValue(target, value);
+                }
+                if (value is IList list && !(value is string))
+                {
+                    Type element = type.IsArray ? type.GetElementType() : type.GetGenericArguments()[0];
+                    for (int i = 0; i < list.Count; i++)
+                        if (list[i] == null && element.IsClass && !typeof(Object).IsAssignableFrom(element))
+                            list[i] = element == typeof(string) ? "" : Activator.CreateInstance(element, true);
+                    foreach (object item in list)
+                        if (item != null && !(item is Object) && !(item is string) && !item.GetType().IsPrimitive && !item.GetType().IsEnum)
+                            Fill(item, depth + 1);
+                }
+                else if (value != null && type.IsClass && !(value is Object) && !(value is string))
+                    Fill(value, depth + 1);
+            }
         }
 
         static void CopyFields(object from, object to, Dictionary<object, object> map)

@@ -140,6 +140,8 @@ namespace UnityEngine.Host
                 Messages.Send(b, "OnDisable", null);
         }
 
+        public static void Deserialized(object target) { Cloner.Fill(target, 0); }
+
         public static void InitAsset(ScriptableObject so)
         {
             Messages.Send(so, "Awake", null);

@@ -7,7 +7,12 @@ namespace UnityEngine
     [Serializable]
     public class AnimationCurve
     {
+        [SerializeField]
         private List<Keyframe> m_Keys = new List<Keyframe>();
+
+        public AnimationCurve()
+        {
+        }
 
         public AnimationCurve(params Keyframe[] keys)
         {
