@@ -12,6 +12,7 @@ namespace Tests
               "frameRate": 30, "seconds": 3,
               "scenes": [ { "name": "Boot", "objects": [
                 { "name": "Localization", "components": [ { "type": "LocalizationLoader" } ] },
+                { "name": "GUI", "components": [ { "type": "StorytimeGUIController" } ] },
                 { "name": "GUI Camera", "components": [ { "type": "Camera" }, { "type": "CameraTapControl" } ] },
                 {{SplashTests.Downloader}} ] } ],
               "input": [ {{input}} ],

@@ -32,6 +32,7 @@ namespace Tests
             return $$"""
             { "name": "Splash", "objects": [
               { "name": "Localization", "components": [ { "type": "LocalizationLoader" } ] },
+              { "name": "Splash GUI", "components": [ { "type": "StorytimeGUIController" } ] },
               { "name": "Splash", "components": [ { "type": "Camera" }, { "type": "AudioSource" }, { "type": "CameraTapControl" },
                   { "type": "BoxCollider", "fields": { "center": [0, 0, 5], "size": [20, 20, 1] } },
                   { "type": "Splash", "fields": { {{splashFields}} "fadeInTime": 0.5, "fadeOutTime": 0.5, "visibleTime": {{lastImageTime}},

@@ -18,7 +18,7 @@ public static class TouchHelper
         allowTouch = true;
         if (previous != allowTouch)
         {
-            DeviceInputWarning warning = StorytimeGUIController.instance != null ? StorytimeGUIController.instance.DeviceInputWarning : null;
+            DeviceInputWarning warning = StorytimeGUIController.instance.DeviceInputWarning;
             if (warning != null)
                 warning.UpdateDeviceState();
         }

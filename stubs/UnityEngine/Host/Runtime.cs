@@ -59,6 +59,12 @@ namespace UnityEngine.Host
             Time.Reset();
             Input.Reset();
             Messages.Quitting = false;
+            Array.Clear(LayerNames, 0, LayerNames.Length);
+            ScreenWidth = 1024;
+            ScreenHeight = 768;
+            SystemLanguage = SystemLanguage.English;
+            InternetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+            ResourcesFolder = ServerFolder = null;
             Physics.Reset();
             SceneManager.Clear();
             Log.Clear();
