@@ -48,6 +48,7 @@ namespace RenvoVex
 
         public override void ProcessInput(TouchInfo touch)
         {
+            base.ProcessInput(touch);
             if (touch.down)
             {
                 //If our character is not doing an interaction
