@@ -125,7 +125,18 @@ namespace UnityEngine
             Destroy(go, clip.length);
         }
 
-        // Play on awake: a source is checked once when first seen active and enabled (again after being disabled).
+        // Play on awake, as Unity does it: when the source becomes active and enabled (a scene's sources play as it
+        // loads, before any Start); a source added at run time has no clip yet then.
+        internal void Enabled()
+        {
+            if (awakeChecked)
+                return;
+            awakeChecked = true;
+            if (m_PlayOnAwake && m_Clip != null)
+                Play();
+        }
+
+        // Play on awake for a source not yet seen active and enabled (again after being disabled).
         static void Tick(float deltaTime)
         {
             for (int i = live.Count - 1; i >= 0; i--)

@@ -128,6 +128,8 @@ namespace UnityEngine.Host
                 b.onEnableCalled = true;
                 if (b is MonoBehaviour)
                     Messages.Send(b, "OnEnable", null);
+                else if (b is AudioSource source)
+                    source.Enabled();
             }
         }
 
