@@ -1,5 +1,7 @@
-// Stand-in for the CalmScript visual-scripting nodes: the node base class and the action node that the graph runtime executes.
+// Stand-in for the CalmScript visual-scripting nodes: the node base class and the action node that the graph runtime executes,
+// with the graph runtime's part of wiring a value into an input port and reading an output port, by the port's name.
 using System;
+using System.Reflection;
 
 namespace CalmScript
 {
@@ -12,6 +14,30 @@ namespace CalmScript
                 var node = (ScriptNodeAttribute)Attribute.GetCustomAttribute(GetType(), typeof(ScriptNodeAttribute));
                 return node != null ? node.Path : GetType().Name;
             }
+        }
+
+        public void SetInput(string port, object value)
+        {
+            object p = Port(port);
+            (p.GetType().GetProperty("Values") ?? p.GetType().GetProperty("Value")).SetValue(p, value);
+        }
+
+        public object GetOutput(string port)
+        {
+            object p = Port(port);
+            return p.GetType().GetProperty("Value").GetValue(p);
+        }
+
+        object Port(string name)
+        {
+            for (Type t = GetType(); t != null; t = t.BaseType)
+                foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    var port = (ScriptPortAttribute)Attribute.GetCustomAttribute(f, typeof(ScriptPortAttribute));
+                    if (port != null && port.Name == name)
+                        return f.GetValue(this);
+                }
+            throw new ArgumentException("No port " + name + " on " + Name);
         }
 
         protected void LogError(string message)

@@ -47,7 +47,7 @@ public class TurtleEgg : InteractibleObject {
             if (babyTurtlePrefab != null) {
                 SpawnBabyTurtle();
             }
-            return OnPlayerInteraction(playerObject, interactPos);
+            return base.OnPlayerInteraction(playerObject, interactPos);
         }
         return false;
     }
