@@ -15,7 +15,7 @@ namespace Tests
 
         // After two seconds in the bee's story area, the story flies the game camera along its camera path
         // (ending turned to the right) with a narrower field of view.
-        static readonly string StoryScene = StoryGame.Build(
+        static readonly string StoryScene = MediaGame.Build(
             """ "stageActions": [ { "ref": "Intro/StoryActions/Stage0/Fly" } ] """,
             """
             { "name": "Fly", "parent": "Intro/StoryActions/Stage0", "components": [ { "type": "MoveCameraStoryAction", "fields": { "actionDelay": 2,

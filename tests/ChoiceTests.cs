@@ -23,7 +23,7 @@ namespace Tests
         // The story asks which fruit to pick (the mask hides the pear); picking one shows that fruit.
         static string Scene(string choose, string input)
         {
-            return StoryGame.Build(
+            return MediaGame.Build(
                 """
                 "stageActions": [ { "ref": "Intro/StoryActions/Stage0/Choose" }, { "ref": "Intro/StoryActions/Stage0/ShowApple" }, { "ref": "Intro/StoryActions/Stage0/ShowPlum" } ],
                 "stageConditions": [ { "ref": "Intro/StoryActions/Stage0/PickApple" }, { "ref": "Intro/StoryActions/Stage0/PickPear" }, { "ref": "Intro/StoryActions/Stage0/PickPlum" } ]

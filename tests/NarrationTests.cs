@@ -30,7 +30,7 @@ namespace Tests
         // Also used by the sound tests, with their own objects.
         internal static string Scene(string stage, string extra = "", string objects = "", string area = "", string assets = "")
         {
-            return StoryGame.Build(stage, objects +
+            return MediaGame.Build(stage, objects +
             """
             { "name": "SetColour", "parent": "Intro/StoryActions/Stage0", "components": [ { "type": "SetTextParamStoryAction", "fields": {
                 "parameterIndex": 0, "strings": [ "COLOUR_RED" ] } } ] },

@@ -10,7 +10,7 @@ namespace Tests
     {
         // The story shows a progress bar of 4 steps, fills two of them (the second a second later) and then shows
         // the counting number 2.
-        static readonly string Scene = StoryGame.Build(
+        static readonly string Scene = MediaGame.Build(
             """
             "stageActions": [ { "ref": "Intro/StoryActions/Stage0/ShowBar" }, { "ref": "Intro/StoryActions/Stage0/Step1" },
                               { "ref": "Intro/StoryActions/Stage0/Step2" }, { "ref": "Intro/StoryActions/Stage0/Count" } ]

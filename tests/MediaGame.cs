@@ -2,7 +2,7 @@ namespace Tests
 {
     // The game scene as game.json boots it (managers spawn the bee, which enters the story area "Intro"), with
     // the story's own assets, prefabs, scene objects and its one stage (its actions and conditions) put in.
-    static class StoryGame
+    static class MediaGame
     {
         public static string Build(string stage, string objects, string assets = "", string prefabs = "", string gui = "", string area = "", string extra = "")
         {
