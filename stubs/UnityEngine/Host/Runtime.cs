@@ -241,6 +241,8 @@ namespace UnityEngine.Host
             SceneManager.ProcessLoads();
             BeforeFrame?.Invoke();
             Input.BeginFrame();
+            // As in Unity, scripts enabled during the last frame get their Start before this frame's FixedUpdate and physics step.
+            CallStarts();
             while (fixedTime + Time.fixedDeltaTime <= Time.time)
             {
                 fixedTime += Time.fixedDeltaTime;
