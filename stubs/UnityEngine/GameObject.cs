@@ -138,12 +138,11 @@ namespace UnityEngine
         {
             if (name.Contains('/'))
             {
-                string[] parts = name.Trim('/').Split('/');
-                foreach (GameObject root in Runtime.SceneObjects().Where(g => g.transform.parent == null && g.name == parts[0] && g.activeInHierarchy))
+                string path = name.Trim('/');
+                int slash = path.IndexOf('/');
+                foreach (GameObject root in Runtime.SceneObjects().Where(g => g.transform.parent == null && g.activeInHierarchy && g.name == (slash < 0 ? path : path.Substring(0, slash))))
                 {
-                    Transform t = root.transform;
-                    for (int i = 1; i < parts.Length && t != null; i++)
-                        t = t.FindChild(parts[i]);
+                    Transform t = slash < 0 ? root.transform : root.transform.Find(path.Substring(slash + 1));
                     if (t != null && t.gameObject.activeInHierarchy)
                         return t.gameObject;
                 }

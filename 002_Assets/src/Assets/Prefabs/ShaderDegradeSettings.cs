@@ -4,7 +4,7 @@ public class ShaderDegradeSettings : MonoBehaviour
 {
     public static bool ignoreStart = false;
 
-    public bool HasStarted { get; private set; }
+    private bool hasStarted;
 
     void Start()
     {
@@ -16,6 +16,6 @@ public class ShaderDegradeSettings : MonoBehaviour
 
     public void ForceStart()
     {
-        HasStarted = true;
+        hasStarted = true;
     }
 }
