@@ -52,6 +52,11 @@ namespace Tests
                 Assert.Equal("stars", reader.ReadString());
                 Assert.Equal(2, reader.ReadInt32());
             }
+
+            // A second start on the same save folder reads back the first run's resources and progress.
+            output = Game.Play(StoryGame.Json(objects, print: "\"GameResources.resources\", \"PlayerProgression.storybooks.Count\"", seconds: 0.1f), folder);
+            Assert.Contains("GameResources.resources = [[dino-food, 2], [stars, 2]]", output);
+            Assert.Contains("PlayerProgression.storybooks.Count = 1", output);
         }
 
         [Fact]

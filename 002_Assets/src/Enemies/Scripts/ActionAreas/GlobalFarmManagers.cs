@@ -48,6 +48,14 @@ public class GlobalFarmManagers : MonoBehaviour
     void Awake()
     {
         instance = this;
+
+        Storage.Synchronize();
+        PlayerProgression.LoadProgression();
+        GameResources.LoadResources();
+        if (actionAreaDB != null)
+        {
+            actionAreaDB.Initialize();
+        }
     }
 
     void OnDestroy()
