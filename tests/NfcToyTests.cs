@@ -72,12 +72,10 @@ namespace Tests
             Assert.True(Build.FindInScenes("Intro").GetComponent<StoryActionArea>().AreaDone);
         }
 
-        [Fact]
-        public void ALetterDiscSpawnsTheMissingNemieOfAPromptedLetterAndTheJokerDiscCatchesTheNextLetterIntoItsSlot()
+        // The word game with nemie B waiting for its spawner (the glowing spot a child would tap) to be activated.
+        static string SpawnerWordGame(string input, string print)
         {
-            // Nemie B now waits for its spawner (the glowing spot a child would tap) to be activated. LETTER_B is scanned
-            // while the word "AB" waits for it and its nemie is missing; the joker then catches the first letter's nemie.
-            string output = Game.Play(WordGame.Scene("""
+            return WordGame.Scene($$"""
                 { "seconds": 7,
                   "objects": [
                     { "name": "SpawnerB", "parent": "Intro/Actors", "position": [2, 0, 0], "components": [ { "type": "IntStoryVariable" },
@@ -92,14 +90,37 @@ namespace Tests
                       "storyStages": [ {
                         "stageActions": [ { "ref": "Intro/StoryActions/Stage0/SpawnA" }, { "ref": "Intro/StoryActions/Stage0/SpawnB" }, { "ref": "Intro/StoryActions/Stage0/Word" } ],
                         "stageConditions": [ { "ref": "Intro/StoryActions/Stage0/SpawnerBUsed" } ] } ] } },
-                  "input": [ { "time": 1.0, "nfc": "LETTER_B" }, { "time": 3.0, "nfc": "joker" } ],
-                  "print": [ "Intro/StoryActions/Stage0/Word/WordPromptStoryAction.Word.LetterState" ] }
-                """));
+                  "input": [ {{input}} ],
+                  "print": [ {{print}} ] }
+                """);
+        }
+
+        [Fact]
+        public void ALetterDiscSpawnsTheMissingNemieOfAPromptedLetterAndTheJokerDiscCatchesTheNextLetterIntoItsSlot()
+        {
+            // LETTER_B is scanned while the word "AB" waits for it and its nemie is missing; the joker then catches the
+            // first letter's nemie.
+            string output = Game.Play(SpawnerWordGame("""{ "time": 1.0, "nfc": "LETTER_B" }, { "time": 3.0, "nfc": "joker" }""",
+                "\"Intro/StoryActions/Stage0/Word/WordPromptStoryAction.Word.LetterState\""));
 
             Assert.Contains("Base_Nemie(Clone)/Nemie_B(Clone) active=True position=(2.0, 1.0, 0.0)", output);
             // Nemie A flew into slot A and is gone.
             Assert.Contains("Intro/StoryActions/Stage0/Word/WordPromptStoryAction.Word.LetterState = [True, False]", output);
             Assert.DoesNotContain("Nemie_A(Clone)", output);
+        }
+
+        [Fact]
+        public void WithALetterDoneTheJokerDiscTapsTheSpawnerOfTheFirstLetterWhoseNemieIsMissing()
+        {
+            // Nemie A is dragged into slot A (as in WordPromptTests), then the joker is scanned while B's nemie is missing.
+            string output = Game.Play(SpawnerWordGame("""
+                { "time": 2.0, "mouse": "down", "x": 402, "y": 384 }, { "time": 2.2, "mouse": "move", "x": 450, "y": 500 },
+                { "time": 2.4, "mouse": "move", "x": 507, "y": 679 }, { "time": 2.8, "mouse": "up", "x": 507, "y": 679 },
+                { "time": 3.5, "nfc": "joker" }
+                """, "\"Intro/StoryActions/Stage0/Word/WordPromptStoryAction.Word.LetterState\", \"Intro/StoryActions/Stage0/SpawnB/SpawnNemieStoryAction.ActionWasExecuted\""));
+
+            Assert.Contains("Intro/StoryActions/Stage0/Word/WordPromptStoryAction.Word.LetterState = [True, False]", output);
+            Assert.Contains("Intro/StoryActions/Stage0/SpawnB/SpawnNemieStoryAction.ActionWasExecuted = True", output);
         }
 
         // The Base32 form of a 32-bit toy code: five bits a character, lowest first.

@@ -275,7 +275,9 @@ public class WordPromptStoryAction : StoryAction
                 // Auto catch a nemie?
                 if (forceCatchAction && ActionWasExecuted)
                 {
-                    int letterIndex = allNemiesFound ? word.Progress : notFoundIndex;
+                    int letterIndex = word.Progress;
+                    if (!allNemiesFound)
+                        word.ContainsLetter(word.UnfinishedLetters[notFoundIndex], true, out letterIndex);
                     if (letterIndex < word.Letters.Length)
                     {
                         Nemie nemie = Nemie.GetNemie(word.Letters[letterIndex]);
