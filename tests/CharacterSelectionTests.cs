@@ -24,7 +24,8 @@ namespace Tests
                 { "name": "Next", "parent": "Area Controls", "components": [ { "type": "Button", "fields": { "noNormalState": true } } ] },
                 { "name": "Reset", "parent": "Area Controls", "components": [ { "type": "Button", "fields": { "noNormalState": true } } ] },
                 { "name": "Selection Room", "components": [ { "type": "CharacterSelectActionArea", "fields": { "characterSelection": { "ref": "Toy Shelf" },
-                  "cameraControlPoint": { "ref": "Selection Room/CameraPoint" }, "CameraTarget": { "ref": "Selection Room/CameraTarget" }, "NextArea": { "ref": "Meadow" } } } ] },
+                  "cameraControlPoint": { "ref": "Selection Room/CameraPoint" }, "CameraTarget": { "ref": "Selection Room/CameraTarget" }, "NextArea": { "ref": "Meadow" } } },
+                  { "type": "GUITapLayer", "fields": { "receiver": { "ref": "Toy Shelf" }, "layerMask": 2048, "configuredTapPriority": 0 } } ] },
                 { "name": "CameraPoint", "parent": "Selection Room", "position": [0, 8, -10] },
                 { "name": "CameraTarget", "parent": "Selection Room", "position": [0, 0, 2] },
                 { "name": "Toy Shelf", "components": [ { "type": "CharacterSelection", "fields": { "toyTypes": [ "bee", "pup" ],
@@ -37,7 +38,7 @@ namespace Tests
                   "storyStages": [ {} ], "cameraPoint": { "ref": "Selection Room/CameraPoint" }, "cameraTarget": { "ref": "Selection Room/CameraTarget" } } } ] },
                 { "name": "StoryActions", "parent": "Meadow" },
                 { "name": "Stage0", "parent": "Meadow/StoryActions" }
-                """, input, """, { "objects": [ { "name": "Pup", "components": [ { "type": "Animator" } ] } ] }""");
+                """, input, """, { "objects": [ { "name": "Pup", "layer": 11, "components": [ { "type": "BoxCollider" }, { "type": "Animator" } ] } ] }""");
         }
 
         static PlayerManager.SpawnedCharacterInfo Active()
@@ -63,6 +64,14 @@ namespace Tests
             Assert.InRange(Vector3.Distance(pup.transform.position, new Vector3(0, 0, 1)), 0f, 0.11f);
             Assert.True(pup.GetComponent<FarmPlayer>().InState<FarmPlayerIdle>());
             Assert.False(Map.CurrentArea.IsBusy);
+        }
+
+        [Fact]
+        public void ATapOnACharacterToyOnTheShelfSelectsIt()
+        {
+            // The pup toy at (2, 0, 5) on the shelf's layer is seen at screen (577, 411).
+            Game.Load(Scene("""{ "time": 1.0, "mouse": "down", "x": 577, "y": 411 }, { "time": 1.1, "mouse": "up", "x": 577, "y": 411 }"""), 1.5f);
+            Assert.Equal(ToyType.pup, Active().characterType);
         }
 
         [Fact]

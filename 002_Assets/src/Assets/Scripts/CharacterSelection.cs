@@ -219,14 +219,14 @@ public class CharacterSelection : RalvonexNFC
 		if (player != null)
 		{
 			string name = player.avatar.current.name.ToUpper();
-			toyType = (ToyType)System.Enum.Parse(typeof(ToyType), name);
+			toyType = (ToyType)System.Enum.Parse(typeof(ToyType), name, true);
 		}
 		else 
 		{
 			string name = obj2.name.ToUpper();
 			try
 			{
-				toyType = (ToyType)System.Enum.Parse(typeof(ToyType), name);
+				toyType = (ToyType)System.Enum.Parse(typeof(ToyType), name, true);
 			}
 			catch
 			{

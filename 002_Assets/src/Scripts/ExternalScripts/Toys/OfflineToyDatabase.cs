@@ -25,7 +25,7 @@ public static class OfflineToyDatabase
     }
 
     public static ToyType StringToyType(string type) {
-        return (ToyType)Enum.Parse(typeof(ToyType), type.ToUpper());
+        return (ToyType)Enum.Parse(typeof(ToyType), type.ToUpper(), true);
     }
 
     public static string Code32ToString(uint code, bool limitSix) {
