@@ -20,7 +20,7 @@ namespace Tests
                 { "objects": [ { "name": "Bee" } ] },
                 { "objects": [ { "name": "Player", "tag": "Player", "components": [
                   { "type": "NavMeshAgent" }, { "type": "PlayerStateMachine" }, { "type": "TapLayer" }, { "type": "Animator" },
-                  { "type": "PlayerAnimationControl" }, { "type": "PlayerAvatar" },
+                  { "type": "PlayerAnimationControl", "fields": { "animator": { "ref": "Player" } } }, { "type": "PlayerAvatar" },
                   { "type": "FarmPlayer", "fields": { "settings": { "MovementMask": ["Ground"], "InteractionMask": ["Interaction"],
                     "walkSpeed": 4, "pathFindingStopDistance": 0.1, "interactionRange": 50 } } } ] } ] }
                 {{prefabs}}
@@ -84,6 +84,7 @@ namespace Tests
             Assert.True(player.GetComponent<FarmPlayer>().InState<RenvoVex.PlayerStateFree>());
             Assert.True(player.GetComponent<UnityEngine.AI.NavMeshAgent>().hasPath);
             Assert.InRange(Vector3.Distance(player.position, target), 0.3f, target.magnitude - 0.1f);
+            Assert.True(player.GetComponent<Animator>().GetBool("IsMoving"));
 
             run.Step(1.5f);
             Assert.InRange(Vector3.Distance(player.position, target), 0f, 0.11f);

@@ -164,7 +164,7 @@ namespace RenvoVex
                 bool shouldRefreshPath = (pathComplete || reachedDestination || !player.navMeshAgent.hasPath || player.navMeshAgent.isPathStale) && !player.navMeshAgent.pathPending;
                 if (shouldRefreshPath)
                 {
-                    if (pathComplete || reachedDestination)
+                    if (reachedDestination)
                     {
                         pathfindingMovement = false;
                     }
