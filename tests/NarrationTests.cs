@@ -28,7 +28,7 @@ namespace Tests
         // The bee's story area with the story text and title GUI; its stage runs the given actions of Stage0:
         // SetColour sets story parameter 1, Narrate says a sentence with the narrator's clips, Title shows the title card.
         // Also used by the sound tests, with their own objects.
-        internal static string Scene(string stage, string extra = "", string objects = "", string area = "", string assets = "")
+        internal static string Scene(string stage, string extra = "", string objects = "", string area = "", string assets = "", string gui = "")
         {
             return MediaGame.Build(stage, objects +
             """
@@ -69,7 +69,7 @@ namespace Tests
                 { "type": "BoxCollider" }, { "type": "TextMeshModifier", "fields": { "textMesh": { "ref": "Word" }, "hitbox": { "ref": "Word" },
                   "originalColor": [1, 1, 1, 1], "targetColor": [1, 1, 0, 1], "highlightColor": [1, 0, 0, 1] } } ] } ] },
             { "objects": [ { "name": "Icon", "components": [ { "type": "SpriteRenderer" }, { "type": "EmptyGUIObject" } ] } ] },
-            """, area: area, extra: extra);
+            """, gui, area, extra);
         }
 
         // The clips started while the game runs, in order, with their sound group.

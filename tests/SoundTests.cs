@@ -58,5 +58,38 @@ namespace Tests
             Assert.DoesNotMatch(@"TemporaryAudioSource\(\w+\) active", after);
             Assert.DoesNotContain("Exception", speaking + after);
         }
+
+        [Fact]
+        public void AGroupVolumeSetWhileTheNarratorSpeaksIsPutBackUnduckedWhenTheAreaIsLeft()
+        {
+            // The music is turned down 0.3 s into the narrator's sentence; the finished story then leaves for the next area.
+            string output = Game.Play(NarrationTests.Scene(
+                """
+                "stageActions": [ { "ref": "Intro/StoryActions/Stage0/SetColour" }, { "ref": "Intro/StoryActions/Stage0/Narrate" },
+                                  { "ref": "Intro/StoryActions/Stage0/MusicDown" } ]
+                """,
+                """ "seconds": 4, "systemLanguage": "Swedish", "print": [ "Sounds/Tune/AudioSource.volume", "Map.CurrentArea" ], """,
+                """
+                { "name": "Sounds" },
+                """ + Source("Tune", "music", "0.8", true) + """
+                { "name": "MusicDown", "parent": "Intro/StoryActions/Stage0", "components": [ { "type": "SoundGroupVolumeStoryAction", "fields": {
+                    "groupName": "music", "newVolume": 0.5, "interpolateVolume": false, "actionDelay": 0.3 } } ] },
+                { "name": "Progress", "parent": "GUI", "components": [ { "type": "ProgressGUIController", "fields": { "window": { "ref": "GUI/Progress/Window" }, "progressBar": { "ref": "GUI/Progress/Bar" } } } ] },
+                { "name": "Window", "parent": "GUI/Progress", "active": false, "components": [ { "type": "GUIWindow" } ] },
+                { "name": "Bar", "parent": "GUI/Progress" },
+                { "name": "WordPrompt", "parent": "GUI", "components": [ { "type": "WordPromptController" } ] },
+                { "name": "MapGUI", "parent": "GUI", "active": false, "components": [ { "type": "MapGUIController", "fields": { "window": { "ref": "GUI/MapGUI/Window" } } } ] },
+                { "name": "Window", "parent": "GUI/MapGUI", "active": false, "components": [ { "type": "GUIWindow" } ] },
+                { "name": "AreaControls", "parent": "GUI", "components": [ { "type": "AreaControlsGUIController", "fields": {
+                    "rightArrow": { "ref": "GUI/AreaControls/RightArrow" }, "resetButton": { "ref": "GUI/AreaControls/RightArrow" }, "mapGUI": { "ref": "GUI/MapGUI" } } } ] },
+                { "name": "RightArrow", "parent": "GUI/AreaControls", "components": [ { "type": "Button", "fields": { "noNormalState": true } } ] },
+                """ + StoryGame.FinishedArea("Meadow", """ "PreviousArea": { "ref": "Intro" } """) + ",",
+                """ "autoLeaveArea": true, "NextArea": { "ref": "Meadow" }, """,
+                """{ "type": "AudioClip", "name": "loop", "fields": { "m_Length": 10 } },""", """ "ProgressBar": { "ref": "GUI/Progress" } """));
+
+            Assert.Contains("Map.CurrentArea = Meadow (StoryActionArea)", output);
+            Assert.Contains("Sounds/Tune/AudioSource.volume = 0.8", output);
+            Assert.DoesNotContain("Exception", output);
+        }
     }
 }

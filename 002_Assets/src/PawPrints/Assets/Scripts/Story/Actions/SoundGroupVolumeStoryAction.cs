@@ -30,7 +30,7 @@ public class SoundGroupVolumeStoryAction : SimpleStoryAction
 
         if (resetAtDeinitialize)
         {
-            resetVolume = SoundGroup.GetGroupVolume(groupName);
+            resetVolume = SoundGroup.GetGroupUnscaledVolume(groupName);
         }
 
         if (interpolateVolume)
