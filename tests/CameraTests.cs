@@ -68,6 +68,7 @@ namespace Tests
             string landed = Game.Play(FlightScene("1.5"));
             Assert.Contains("Camera Rig active=True position=(30.0, 10.0, 0.0) [Transform, FarmCamera]", landed);
             Assert.Contains("Camera Rig/FarmCamera.OverrideControlNodes = True", landed);
+            Assert.Contains("Camera Rig/FarmCamera.enabled = True", landed);
             Assert.Contains("GUI Camera/Camera.enabled = True", landed);
             Assert.DoesNotContain("Exception", flying + landed);
         }

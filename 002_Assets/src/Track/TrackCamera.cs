@@ -67,6 +67,7 @@ public class TrackCamera : TrackFollower {
         SetGUI(true);
 
         if(farmCamera != null) {
+            farmCamera.enabled = true;
             farmCamera.SetOverride(farmCamera.transform.position, farmCamera.transform.forward, Vector3.right, true);
         }
         
