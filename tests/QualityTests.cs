@@ -7,7 +7,7 @@ namespace Tests
     public class QualityTests
     {
         // The stand-in device: Android Stand-in Device, 4096 MB memory, 1024 MB video memory, shader level 45.
-        static string Build(string highDevices, string gameObjects, string print)
+        static string Build(string devices, string gameObjects, string print)
         {
             return $$"""
             {
@@ -15,7 +15,7 @@ namespace Tests
               "assets": [ {{SplashTests.SplashAssets}},
                 { "type": "DeviceQualityLookup", "name": "devices", "fields": {
                     "lowLevelLimits": { "cores": 1, "memory": 512 }, "midLevelLimits": { "cores": 1, "memory": 2048, "shaderLevel": 30 },
-                    "highLevelLimits": { "cores": 1, "memory": 8192, "shaderLevel": 45 }, "highLevelDevices": [ {{highDevices}} ] } },
+                    "highLevelLimits": { "cores": 1, "memory": 8192, "shaderLevel": 45 }, {{devices}} } },
                 { "type": "QualityManager", "name": "quality", "fields": { "AndroidQualityLevels": {
                     "lowQualityLevel": { "qualitySettingName": "Fastest", "shadowMode": "NO_SHADOW", "sceneBudget": 200 },
                     "mediumQualityLevel": { "qualitySettingName": "Fast", "shadowMode": "SIMPLE_SHADOW", "sceneBudget": 500 },
@@ -55,7 +55,7 @@ namespace Tests
         [Fact]
         public void ADeviceListedAsHighGetsFullShadowsOnlyForHighQualityCharacters()
         {
-            string output = Game.Play(Build("\"Android Stand-in Device\"", """
+            string output = Game.Play(Build("\"highLevelDevices\": [ \"Android Stand-in Device\" ]", """
                 { "name": "Systems" },
                 { "name": "CharacterLight", "parent": "Systems" },
                 { "name": "Hero", "components": [ { "type": "Shadow", "fields": { "highQuality": true, "highQualityDistance": 3, "shadowPrefab": { "prefab": "BlobShadow" } } } ] },
@@ -71,6 +71,19 @@ namespace Tests
             Assert.Contains("Systems/CharacterLight/Shadow(Hero)/CharacterShadow.castingDistance = 3", output);
             Assert.Contains("Systems/CharacterLight/Shadow(Hero)/CharacterShadow.textureSize = 256", output);
             Assert.Contains("Extra/Shadow.enabled = False", output);
+            Assert.DoesNotContain("BlobShadow(Clone)", output);
+        }
+
+        [Fact]
+        public void ADeviceListedAsLowGetsTheFirstLevelAndNoShadows()
+        {
+            string output = Game.Play(Build("\"lowLevelDevices\": [ \"Android Stand-in Device\" ]", """
+                { "name": "Bee", "components": [ { "type": "Shadow", "fields": { "shadowPrefab": { "prefab": "BlobShadow" } } } ] }
+                """, "\"QualitySettings.level\","), SplashTests.FolderWithExpansionFile());
+
+            Assert.Contains("Setting quality level: 0", output);
+            Assert.Contains("QualitySettings.level = 0", output);
+            Assert.Contains("QualityManager.ShadowSettings = NO_SHADOW", output);
             Assert.DoesNotContain("BlobShadow(Clone)", output);
         }
     }

@@ -61,7 +61,7 @@ public class QualityManager : ScriptableObject
     {
         get;
         internal set;
-    }
+    } = -1;
 
     public static ShadowMode ShadowSettings
     {
