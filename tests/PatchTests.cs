@@ -70,6 +70,11 @@ namespace Tests
             Assert.True(PatchManager.Instance.IsPlayingOffline);
             Assert.Contains(Runtime.Log, l => l.Contains("Playing in offline mode."));
             Assert.NotNull(Build.FindInScenes("Menu"));
+
+            // Online, but the download server answers nothing: the game plays offline all the same.
+            Game.Load(Scene(), 1f, Game.NewFolder());
+            Assert.True(PatchManager.Instance.IsPlayingOffline);
+            Assert.NotNull(Build.FindInScenes("Menu"));
         }
     }
 }

@@ -15,6 +15,7 @@ namespace UnityEngine
         internal string method;
         internal object waitFor;
         internal bool done;
+        internal int frame = -1;
 
         internal IEnumerator Bottom { get { return stack.ToArray()[stack.Count - 1]; } }
     }

@@ -46,7 +46,7 @@ namespace UnityEngine.Host
         {
             foreach (Coroutine co in running.ToArray())
             {
-                if (co.done)
+                if (co.done || co.frame == Time.frameCount)
                     continue;
                 if (!co.owner || !co.owner.gameObject.activeInHierarchy)
                 {
@@ -72,6 +72,7 @@ namespace UnityEngine.Host
 
         static void Step(Coroutine co)
         {
+            co.frame = Time.frameCount;
             while (!co.done)
             {
                 IEnumerator top = co.stack.Peek();
@@ -94,6 +95,10 @@ namespace UnityEngine.Host
                     {
                         co.done = true;
                         running.Remove(co);
+                        // As in Unity, a coroutine waiting on this one goes on in the same frame.
+                        foreach (Coroutine waiting in running.ToArray())
+                            if (waiting.waitFor == co && waiting.frame != Time.frameCount)
+                                Step(waiting);
                         return;
                     }
                     continue;
