@@ -21,20 +21,19 @@ namespace Tests
         [Fact]
         public void ScriptNodesSendAnEventAndATransactionToUnityAnalytics()
         {
-            Game.Load(Scene, 0.1f);
+            // The graph runtime's part is played by the input script's node entries.
+            Game.Load("""
+                { "frameRate": 10, "scenes": [ { "name": "Main", "objects": [ { "name": "Main" } ] } ],
+                  "input": [
+                    { "time": 0.1, "node": "AnalyticsSendEventScriptAction", "inputs": { "eventName": "word_complete",
+                        "parameterKeys": [ "word", "letters", "hinted" ], "parameterValues": [ "CAT", 3, false ] } },
+                    { "time": 0.2, "node": "AnalyticsTransactionScriptAction", "inputs": { "productId": "story-pack-2", "amount": 2.99, "currency": "USD" } } ] }
+                """, 0.5f);
 
-            var sent = SendEvent("word_complete", new[] { "word", "letters", "hinted" }, new object[] { "CAT", 3, false });
-            var purchase = new AnalyticsTransactionScriptAction();
-            purchase.SetInput("productId", "story-pack-2");
-            purchase.SetInput("amount", 2.99m);
-            purchase.SetInput("currency", "USD");
-            purchase.Execute();
-
-            Assert.True(sent.IsDone);
-            Assert.Equal(true, sent.GetOutput("result"));
-            Assert.Equal(true, purchase.GetOutput("result"));
             Assert.Contains(Runtime.Log, l => l.EndsWith("[Analytics] CustomEvent word_complete {word=CAT, letters=3, hinted=False}"));
+            Assert.Contains(Runtime.Log, l => l.EndsWith("Analytics Send Event: result = True"));
             Assert.Contains(Runtime.Log, l => l.EndsWith("[Analytics] Transaction story-pack-2 2.99 USD"));
+            Assert.Contains(Runtime.Log, l => l.EndsWith("Analytics Transaction: result = True"));
         }
 
         [Fact]

@@ -49,15 +49,18 @@ namespace Tests
                 { "name": "Launcher Window", "active": false, "components": [ { "type": "GUIWindow" } ] },
                 { "name": "Home", "components": [ { "type": "UnityEngine.UI.Button" } ] }
               ] } ],
-              "input": [ { "time": 1.0, "key": "Escape" } ]
+              "input": [ { "time": 0.2, "key": "Escape" }, { "time": 0.25, "key": "Escape", "down": false }, { "time": 0.5, "click": "Home" },
+                         { "time": 1.0, "key": "Escape" } ]
             }
             """;
 
         [Fact]
         public void TheUIHomeButtonOpensTheExitMenuWhereEscapeQuitsButNotOnIPhone()
         {
-            PlayerRun run = Game.Load(Menu, 0.5f);
-            Build.FindInScenes("Home").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            // Escape while the menu is closed does nothing; the click on the home button opens it.
+            PlayerRun run = Game.Load(Menu, 0.45f);
+            Assert.False(Build.FindInScenes("Exit Window").activeSelf);
+            Assert.False(Runtime.QuitRequested);
             run.Step(1f);
             Assert.True(Build.FindInScenes("Exit Window").GetComponent<GUIWindow>().isOpen);
             Assert.False(Build.FindInScenes("Launcher Window").activeSelf);
@@ -67,9 +70,8 @@ namespace Tests
             Runtime.Platform = RuntimePlatform.IPhonePlayer;
             try
             {
-                run = Game.Load(Menu, 0.5f);
+                run = Game.Load(Menu, 0.45f);
                 Assert.False(Build.FindInScenes("Home").GetComponent<UnityEngine.UI.Button>().interactable);
-                Build.FindInScenes("Home").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
                 Build.FindInScenes("Exit Menu").GetComponent<ExitMenu>().DisplayDialog();
                 run.Step(1f);
                 Assert.False(Build.FindInScenes("Exit Window").activeSelf);

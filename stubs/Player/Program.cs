@@ -64,7 +64,7 @@ namespace Player
             Runtime.Quit();
         }
 
-        static void Apply(JsonElement e)
+        void Apply(JsonElement e)
         {
             if (e.TryGetProperty("mouse", out JsonElement mouse))
             {
@@ -76,6 +76,14 @@ namespace Player
                 HostInput.Key(Enum.Parse<KeyCode>(key.GetString()), !e.TryGetProperty("down", out JsonElement down) || down.GetBoolean());
             else if (e.TryGetProperty("pause", out JsonElement pause))
                 Runtime.SendToAll("OnApplicationPause", pause.GetBoolean());
+            else if (e.TryGetProperty("click", out JsonElement click))
+            {
+                var button = Build.FindInScenes(click.GetString())?.GetComponent<UnityEngine.UI.Button>();
+                if (button != null && button.isActiveAndEnabled && button.interactable)
+                    button.onClick.Invoke();
+            }
+            else if (e.TryGetProperty("node", out JsonElement node))
+                RunNode(node.GetString(), e);
             else
             {
                 foreach (var device in Devices)
@@ -86,6 +94,18 @@ namespace Player
                     }
                 throw new InvalidDataException("Unknown input: " + e);
             }
+        }
+
+        // The CalmScript graph runtime's part: the node gets its inputs by port name, is executed, and its outputs are logged.
+        void RunNode(string name, JsonElement e)
+        {
+            var node = (CalmScript.ScriptAction)Activator.CreateInstance(Build.FindStaticType(name) ?? throw new InvalidDataException("Unknown node: " + name));
+            if (e.TryGetProperty("inputs", out JsonElement inputs))
+                foreach (JsonProperty input in inputs.EnumerateObject())
+                    node.SetInput(input.Name, Build.Convert(input.Value, node.InputType(input.Name), null));
+            node.Execute();
+            foreach (string output in node.OutputPorts())
+                Debug.Log(node.Name.Substring(node.Name.LastIndexOf('/') + 1) + ": " + output + " = " + Show(node.GetOutput(output)));
         }
 
         public string Hierarchy()
@@ -119,6 +139,8 @@ namespace Player
                     return "(no component)";
             }
             Type type = target?.GetType() ?? Build.FindStaticType(member[0]);
+            if (type == null)
+                return "(no object)";
             for (int i = 1; i < member.Length; i++)
             {
                 target = Read(target, type, member[i]);

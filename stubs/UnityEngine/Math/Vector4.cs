@@ -1,5 +1,6 @@
 // Stand-in for Unity's Vector4 (UnityEngine), written for this project's scripts.
 using System;
+using System.Globalization;
 
 namespace UnityEngine
 {
@@ -21,5 +22,7 @@ namespace UnityEngine
 
         public static implicit operator Vector4(Vector3 v) => new Vector4(v.x, v.y, v.z, 0f);
         public static implicit operator Vector3(Vector4 v) => new Vector3(v.x, v.y, v.z);
+
+        public override string ToString() => string.Format(CultureInfo.InvariantCulture, "({0:F1}, {1:F1}, {2:F1}, {3:F1})", x, y, z, w);
     }
 }

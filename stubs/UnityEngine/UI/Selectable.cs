@@ -1,5 +1,6 @@
 // Stand-in for Unity's UI Selectable and Button (UnityEngine.UI): interactable, selection through the EventSystem and
-// the onClick event are real; there is no pointer input on UI, so clicks come only from onClick.Invoke().
+// the onClick event are real; there is no pointer input on UI, so clicks come only from onClick.Invoke() (the
+// input script's "click" entry).
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
