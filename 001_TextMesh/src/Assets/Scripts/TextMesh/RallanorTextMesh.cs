@@ -66,7 +66,7 @@ public partial class RallanorTextMesh : MonoBehaviour
         }
 
         Material[] materials = null;
-        if (GetComponent<Renderer>().sharedMaterials.Length != 0)
+        if (font != null && GetComponent<Renderer>().sharedMaterials.Length != 0)
         {
             materials = new Material[GetComponent<Renderer>().sharedMaterials.Length];
             for (int itr = 0; itr < GetComponent<Renderer>().sharedMaterials.Length; ++itr)
@@ -74,7 +74,10 @@ public partial class RallanorTextMesh : MonoBehaviour
                 if (GetComponent<Renderer>().sharedMaterials[itr] != null)
                 {
                     materials[itr] = new Material(GetComponent<Renderer>().sharedMaterials[itr]); 
-                    materials[itr].SetTexture("_DistanceFieldTex", font.pages[itr]);
+                    if (itr < font.PageCount)
+                    {
+                        materials[itr].SetTexture("_DistanceFieldTex", font.pages[itr]);
+                    }
                 }
             }        
         }
@@ -97,7 +100,10 @@ public partial class RallanorTextMesh : MonoBehaviour
                 {
                     materials[itr] = new Material(font.material);
                     materials[itr].name = string.Format("{0}(Page_{1})", font.material.name, itr);
-                    materials[itr].SetTexture("_DistanceFieldTex", font.pages[itr]);
+                    if (itr < font.PageCount)
+                    {
+                        materials[itr].SetTexture("_DistanceFieldTex", font.pages[itr]);
+                    }
                 }
             }
 
@@ -556,7 +562,10 @@ public partial class RallanorTextMesh : MonoBehaviour
         {
             for (int itr = 0; itr < GetComponent<Renderer>().sharedMaterials.Length; ++itr)
             {
-                DestroyImmediate(GetComponent<Renderer>().sharedMaterials[itr]);
+                if (textMaterials != null && Array.IndexOf(textMaterials, GetComponent<Renderer>().sharedMaterials[itr]) >= 0)
+                {
+                    DestroyImmediate(GetComponent<Renderer>().sharedMaterials[itr]);
+                }
             }
             
             GetComponent<Renderer>().sharedMaterials = new Material[0];
@@ -658,7 +667,10 @@ public partial class RallanorTextMesh : MonoBehaviour
         {
             for (int itr = 0; itr < GetComponent<Renderer>().sharedMaterials.Length; ++itr)
             {
-                DestroyImmediate(GetComponent<Renderer>().sharedMaterials[itr]);
+                if (textMaterials != null && Array.IndexOf(textMaterials, GetComponent<Renderer>().sharedMaterials[itr]) >= 0)
+                {
+                    DestroyImmediate(GetComponent<Renderer>().sharedMaterials[itr]);
+                }
             }
             
             GetComponent<Renderer>().sharedMaterials = new Material[0];
