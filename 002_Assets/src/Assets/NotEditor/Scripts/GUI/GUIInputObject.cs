@@ -15,7 +15,7 @@ abstract public class GUIInputObject : GUIObject
     private static System.Comparison<GUIInputObject> ci = delegate (GUIInputObject x, GUIInputObject y) 
         {
             if (!x.tabStop)
-                return 1;
+                return y.tabStop ? 1 : 0;
             if (!y.tabStop)
                 return -1;
             return x.tabIndex.CompareTo(y.tabIndex);
@@ -170,7 +170,7 @@ abstract public class GUIInputObject : GUIObject
         if(currentInput == null)
         {
             if (inputList.Count > 0 && inputList[0].tabStop)
-                currentInput = inputList[0];
+                inputList[0].SetFocusInternal(true);
         }
         else
         {
