@@ -275,7 +275,7 @@ abstract public class GUIObject : GUIBehaviour
 
             duration *= (1 - progress);
 
-            startPos = transform.position;
+            startPos = localAnimations ? transform.localPosition : transform.position;
 
             startAlpha = progress;
         }
@@ -342,7 +342,7 @@ abstract public class GUIObject : GUIBehaviour
 
             duration *= (progress);
 
-            startPos = transform.position;
+            startPos = localAnimations ? transform.localPosition : transform.position;
 
             startAlpha = progress;
         }
