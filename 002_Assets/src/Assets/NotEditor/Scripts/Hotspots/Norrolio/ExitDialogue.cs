@@ -6,7 +6,7 @@ public class ExitDialogue : MonoBehaviour
 
 	bool shownThisFrame = false;
 
-	void OnAwake()
+	void Awake()
 	{
 		window.Hide(true);
 	}
