@@ -433,7 +433,7 @@ namespace SeldeNix
 			{
 				totalSize += cell.Value.storageSize;
 
-				if (!cell.Value.isDeleted)
+				if (!cell.Value.isDeleted && cell.Value.cellData != null)
 				{
 					totalLocalSize += cell.Value.cellData.Length;
 				}
