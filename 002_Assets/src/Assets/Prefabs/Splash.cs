@@ -252,7 +252,7 @@ public class Splash : MonoBehaviour {
             SetAlpha(0f);
 
             yield return new WaitForSeconds(extraTime);
-            if (currentSplash == 0)
+            if (currentSplash == 0 || readyToFadeOut)
             {
                 // this is sort of ugly, and fragile, but I don't see a better way to do this
                 foreach (ShaderDegradeSettings script in shaderDegraders)
@@ -318,7 +318,7 @@ public class Splash : MonoBehaviour {
 
     //gather all available shader degraders (which must include those in progress of loading or initializing), and
     //disable them. we put their initialization on hold until we're in-game and scenes have finished loading.
-    //they are enabled again once the first splash has faded out.
+    //they are enabled again once the first splash has faded out, and after each later splash once loading has finished.
     void DisableShaderDegraders()
     {
         ShaderDegradeSettings[] newDegraders = FindObjectsOfType(typeof(ShaderDegradeSettings)) as ShaderDegradeSettings[];
