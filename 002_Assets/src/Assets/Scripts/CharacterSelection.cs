@@ -254,7 +254,10 @@ public class CharacterSelection : RalvonexNFC
 
 		if (toyType != ToyType.Unknown && ToyHelper.IsToyCharacter(toyType))
 		{
-			StartPlaying(toyType);
+			if (StartPlaying(toyType))
+			{
+				selectedToyType = toyType;
+			}
 		}
 	}
 
