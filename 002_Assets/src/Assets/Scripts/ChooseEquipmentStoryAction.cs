@@ -116,6 +116,8 @@ public class ChooseEquipmentStoryAction : StoryAction
 			choices.SetIcons( chosenIcons, null, analyticEventName, false );
 			choices.SetPosition( promptTransform.position, PromptScreenSpaceOffset, PromptViewportOffset );
 			choices.DisplayChoices( new ChoicesHudGUIController.ChoiceCallback( EquipmentChoosen ) );
+		} else {
+			choosen = true;
 		}
 	}
 
