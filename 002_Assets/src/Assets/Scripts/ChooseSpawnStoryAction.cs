@@ -100,6 +100,7 @@ public class ChooseSpawnStoryAction : StoryAction
 	private IntStoryVariable returnVariable;
 
 	[Tooltip("This variable will contain the spawned object after the player has chosen something")]
+	[SerializeField]
 	private GameObjectVariable returnObjVariable;
 
 	[Tooltip("This variable will set the bit with index of choice to 1")]
