@@ -105,7 +105,7 @@ public class NemieBiteOnGroundBehaviour : NemieHuntOnGroundBehaviour
 				earlyCancel = true;
 			}
 
-			float t		= jumpTimer / jumpTime;
+			float t		= (jumpTimer - jumpTime) / jumpTime;
 			Vector3 dir	= downEndPosition - me.transform.position;
 			dir.Normalize();
 			Vector3 destPos = downEndPosition - dir * 0.5f;
