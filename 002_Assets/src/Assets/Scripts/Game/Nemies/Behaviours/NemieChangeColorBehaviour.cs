@@ -87,6 +87,10 @@ public class NemieChangeColorBehaviour : NemieBehaviour
 	protected override void UpdateBehaviour( float dt )
 	{
 		elapsedTime += dt;
+		if ( meshRenderer == null )
+		{
+			return;
+		}
 
 		// change color
 		if ( !destinationColor.Equals( originalColor ) )
