@@ -233,6 +233,7 @@ public class PlaySoundStoryAction : StoryAction
         loopTimer = 0;
         playedSound = false;
         loopingDone = false;
+        isFadingOut = false;
 
         base.DeinitializeAction(reset);
     }
