@@ -11,7 +11,7 @@ public class PlayerEyesStoryAction : SimpleStoryAction
         if (playerObject == null) 
         {
             PlayerManager.SpawnedCharacterInfo playerInfo = GlobalFarmManagers.instance.playerManager.GetCurrentActiveCharacter();
-            playerObject = playerInfo.characterObject;
+            if (playerInfo != null) playerObject = playerInfo.characterObject;
         }
 
         if (playerObject != null) {
@@ -23,7 +23,7 @@ public class PlayerEyesStoryAction : SimpleStoryAction
 
     public override void ExecuteAction() 
     {
-        if (playerAnim == null) {
+        if (playerAnim == null && playerObject != null) {
             playerAnim = playerObject.GetComponentInChildren<PlayerAnimationControl>();
         }
 
