@@ -11,7 +11,7 @@ public class PlayerInteractionStoryAction : SimpleStoryAction
         if (conditions != null && conditions.Length > 0)
         {
             PlayerManager.SpawnedCharacterInfo playerInfo = GlobalFarmManagers.instance.playerManager.GetCurrentActiveCharacter();
-            farmPlayer = playerInfo.characterObject.GetComponent<FarmPlayer>();
+            farmPlayer = (playerInfo != null && playerInfo.characterObject != null) ? playerInfo.characterObject.GetComponent<FarmPlayer>() : null;
             if (farmPlayer != null) {
                 farmPlayer.interactionActivates.AddRange(conditions);
             }
