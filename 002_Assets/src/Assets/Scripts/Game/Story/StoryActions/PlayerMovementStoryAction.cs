@@ -35,6 +35,11 @@ public class PlayerMovementStoryAction : StoryAction
     public override void ExecuteAction()
     {
         trackCompleted = false;
+        if (playerCharacter == null) {
+            Debug.LogError("PlayerMovementStoryAction has no active FarmPlayer to move.", this);
+            trackCompleted = true;
+            return;
+        }
         playerCharacter.stateMachine.SetNewState(new FarmPlayerTrack(followTrack, 
             gameObject,
             movementSpeed, 
