@@ -21,9 +21,6 @@ public class ScaleStoryAction : StoryAction
     {
         startScaling = false;
         scalingDone = false;
-        if (!repeated)
-            currentScale = targetScale;
-
         if (actorIsPlayer) {
             PlayerManager.SpawnedCharacterInfo playerInfo = GlobalFarmManagers.instance.playerManager.GetCurrentActiveCharacter();
             actor = playerInfo.characterObject.transform;
@@ -31,6 +28,8 @@ public class ScaleStoryAction : StoryAction
 
         if (actor == null) {
             Debug.LogWarning("ScaleStoryAction doesn't have an actor to scale.", this);
+        } else if (!repeated) {
+            currentScale = actor.localScale;
         }
     }
 
