@@ -387,7 +387,7 @@ public class Map : MonoBehaviour
 
 						Debug.Log("[Map] Loading group [" + loadGroupName + "] for teleportation.", this);
 
-						waitingForSceneLoading = false;
+						waitingForSceneLoading = true;
 						rtSceneMgr.UpdateAndLoadGroups(() =>
 							{
 								waitingForSceneLoading = false;
@@ -398,7 +398,7 @@ public class Map : MonoBehaviour
 							yield return null;
 						}
 
-						while (area.teleportArea == null)
+						if (area.teleportArea == null)
 						{
 							yield return null;
 						}
@@ -429,6 +429,13 @@ public class Map : MonoBehaviour
 		else
 		{
 			yield return StartCoroutine(teleportArea.LoadRequiredScenes());
+		}
+
+		if (teleportArea == null)
+		{
+			ScreenFade.FadeIn(fadeTime);
+			isTeleporting = false;
+			yield break;
 		}
 
 		if (nextArea)
