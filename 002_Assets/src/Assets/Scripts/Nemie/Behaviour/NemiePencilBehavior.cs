@@ -97,7 +97,7 @@ public class NemiePencilBehavior : NemieBehaviour
 
             targetPosition += (moveDir * (minimumPaintDistance * 0.8f));
 
-			Quaternion targetRotation = Quaternion.LookRotation(toNemie.normalized);
+			Quaternion targetRotation = Quaternion.LookRotation(-toNemie.normalized);
            
             rigidbody.MovePosition(Vector3.SmoothDamp(rigidbody.position, targetPosition, ref currentVelocity, moveToTargetSpeed));
             rigidbody.MoveRotation(Quaternion.RotateTowards(rigidbody.rotation, targetRotation, rotationSpeed*dt));
