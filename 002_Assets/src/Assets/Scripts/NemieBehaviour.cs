@@ -71,7 +71,10 @@ public class NemieSitBehaviour : NemieBehaviour
 
         if (this.sphereCollider != null)
         {
-            this.sphereCollider.center = this.defaultColliderCenter;
+            if (this.modifyCollision)
+            {
+                this.sphereCollider.center = this.defaultColliderCenter;
+            }
             this.sphereCollider = null;
         }
         if (this.animator != null && !string.IsNullOrEmpty(this.animBoolParam))
