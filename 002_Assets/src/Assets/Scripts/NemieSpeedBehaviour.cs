@@ -67,6 +67,11 @@ public class NemieSpeedBehaviour : NemieBehaviour
 
     protected override void UpdateBehaviour(float dt)
     {
+        if (!this.spawnTrailObject)
+        {
+            return;
+        }
+
         this.trailObjectSpawnTimer += dt;
         
         if (this.trailObjectSpawnTimer >= this.trailObjectSpawnDelay)
