@@ -108,7 +108,7 @@ public class EmoteStoryAction : StoryAction
 	/// <c>false</c>.</returns>
 	public override bool IsActionDone()
 	{
-		return executedEmote && doneDisplaying;
+		return executedEmote && (doneDisplaying || !disableAfterTime);
 	}
 
 	/// <summary>
