@@ -14,7 +14,8 @@ public class EquipStoryAction : SimpleStoryAction
 			PlayerManager.SpawnedCharacterInfo current;
 
 			current = GlobalFarmManagers.instance.playerManager.GetCurrentActiveCharacter();
-			equipment = current.characterObject.GetComponentInChildren<CharacterEquip>();
+			if (current != null)
+				equipment = current.characterObject.GetComponentInChildren<CharacterEquip>();
 		}
 		if (equipment == null) {
 			Debug.LogWarning("EquipStoryAction requires equipment set up!", this);
