@@ -28,9 +28,9 @@ public class GenerateCharacterMaskStoryAction : SimpleStoryAction
 				int cI = ToyHelper.GetCharacterIndex(cT);
 				int maxBit = (1 << ToyHelper.PlayableCharacters.Length) - 1;
 
-				// Or the current player mask with the original,
+				// And the current player mask with the original,
 				// to allow the duplication of the original player mask bits.
-				maskValue |= maxBit;
+				maskValue = keepOriginalMask ? (maskValue & maxBit) : maxBit;
 
 				// Remove the current player from the mask.
 				maskValue &= ~(1 << cI);
