@@ -93,7 +93,7 @@ public class LookAtPointStoryAction : StoryAction
 				}
 				if (dotProductControlled) {
 					float d = Quaternion.Dot(storyAgent.transform.rotation, target);
-					if (d < dotProductTreshold) {
+					if (1f - Mathf.Abs(d) < dotProductTreshold) {
 						dotStop = true;
 					}
 				}
