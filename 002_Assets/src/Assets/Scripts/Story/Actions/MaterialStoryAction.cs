@@ -75,7 +75,7 @@ public class MaterialStoryAction : SimpleStoryAction
 	/// <param name="reset">If set to <c>true</c> reset.</param>
 	public override void DeinitializeAction(bool reset = false)
 	{
-		if (renderer != null && material != null && materialIndex >= 0 && materialIndex < renderer.sharedMaterials.Length) {
+		if (resetAtDeinitialize && renderer != null && material != null && materialIndex >= 0 && materialIndex < renderer.sharedMaterials.Length) {
 			Material[] mats = renderer.sharedMaterials;
 			mats[materialIndex] = initMaterial;
 			renderer.sharedMaterials = mats;
