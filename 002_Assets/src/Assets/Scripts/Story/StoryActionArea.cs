@@ -59,6 +59,8 @@ public class StoryActionArea : PlayerActionArea
 			}
 			internal set
 			{
+				complete.Clear();
+				incomplete.Clear();
 				incomplete.AddRange(letters);
 				for (int i = 0; i < value; i++)
 				{
@@ -1104,7 +1106,7 @@ public class StoryActionArea : PlayerActionArea
 
 		for (int i = 0; i < letterSpawnObjects.Length; i++)
 		{
-			if (letterSpawnObjects[i].Letter == letter)
+			if (char.ToLower(letterSpawnObjects[i].Letter) == letter)
 			{
 				validSpawners.Add(letterSpawnObjects[i]);
 			}
@@ -1121,7 +1123,7 @@ public class StoryActionArea : PlayerActionArea
 		letter = char.ToLower(letter);
 		for (int i = 0; i < letterSpawnObjects.Length; i++)
 		{
-			if (letterSpawnObjects[i].Letter == letter)
+			if (char.ToLower(letterSpawnObjects[i].Letter) == letter)
 			{
 				return letterSpawnObjects[i];
 			}
@@ -1306,6 +1308,8 @@ public class StoryActionArea : PlayerActionArea
 		for (int i = 0; i < letterSpawnObjects.Length; i++)
 		{
 			LetterSpawnObject spawner = letterSpawnObjects[i];
+			if (spawner.spawner == null)
+				continue;
 			
 			this.FetchSpawnObjectComponents(spawner);
 
