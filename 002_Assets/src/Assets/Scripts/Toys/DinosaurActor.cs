@@ -16,7 +16,7 @@ public class DinosaurActor : MonoBehaviour
     public string DinoName { get { return dinosaurName; } }
 
     private void Start() {
-        SetGrowthStage(1);
+        SetGrowthStage(0);
     }
 
     private void SetGrowthStage(int stage) {
