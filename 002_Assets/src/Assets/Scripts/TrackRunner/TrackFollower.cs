@@ -336,7 +336,7 @@ public class TrackFollower : MonoBehaviour, IResetable
 						float dist = (currentTrackPosition - endPos).magnitude;
 						float estTime = dist / currentSpeed;
 						float decTime = currentSpeed / deacceleration;
-						float decS = sVelocity * decTime;
+						float decS = Mathf.Abs(sVelocity) * decTime;
 						float currentS = backwards ? this.s : splineWrapLength - this.s;
 						if (estTime > decTime || currentS >= decS)
 						{
