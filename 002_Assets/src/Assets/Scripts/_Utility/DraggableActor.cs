@@ -181,9 +181,12 @@ public class DraggableActor : MonoBehaviour
                 wasRunning = playerAnim.running;
                 playerAnim.Fly();
             }
-            else if (animator == null && !string.IsNullOrEmpty(dragAnimParamName))
+            else if (!string.IsNullOrEmpty(dragAnimParamName))
             {
-                animator = GetComponentInChildren<Animator>();
+                if (animator == null)
+                {
+                    animator = GetComponentInChildren<Animator>();
+                }
                 if (animator != null)
                 {
                     animator.SetBool(dragAnimParamName, true);
