@@ -83,6 +83,7 @@ public class GroundTracker : MonoBehaviour
             else
             {
                 onGround = null;
+                lastCollider = null;
                 isSlippery = false;
             }
         }
