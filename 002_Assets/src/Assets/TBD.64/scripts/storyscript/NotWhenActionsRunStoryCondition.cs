@@ -21,7 +21,7 @@ public class NotWhenActionsRunStoryCondition : StoryCondition
 	{
 		for (int i = 0; i < this.actions.Length; i++)
 		{
-			if (this.actions[i].ActionActive && !this.actions[i].IsActionDone())
+			if (this.actions[i] != null && this.actions[i].ActionActive && !this.actions[i].IsActionDone())
 			{
 				return false;
 			}
