@@ -216,12 +216,13 @@ public abstract class StoryCondition : MonoBehaviour
 	{
 		for (int i = 0; i < action.waitForActions.Length; i++)
 		{
-			if (!action.waitForActions[i].IsActionDone())
+			bool done = action.waitForActions[i].IsActionDone();
+			if (!done && (!action.waitForAnyAction || i == action.waitForActions.Length - 1))
 			{
 				return false;
 			}
 
-			if (action.waitForAnyAction)
+			if (done && action.waitForAnyAction)
 			{
 				break;
 			}
