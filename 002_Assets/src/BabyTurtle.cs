@@ -36,7 +36,7 @@ public class BabyTurtle : MonoBehaviour
 			currentVelocity = Mathf.Clamp(currentVelocity, 0, movementSpeed);
 		}
 	
-		Vector3 targetDirection = this.transform.position - movementTarget;
+		Vector3 targetDirection = movementTarget - this.transform.position;
 
 		transform.Translate(targetDirection.normalized * currentVelocity * Time.deltaTime,Space.World);
 
