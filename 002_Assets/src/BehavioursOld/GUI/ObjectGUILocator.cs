@@ -77,6 +77,7 @@ public class ObjectGUILocator : MonoBehaviour
     public void DestroyObject()
     {
         trackedObject = null;
+        trackedTransform = null;
         LateUpdate();
         if (gameObject.activeInHierarchy)
             StartCoroutine("WaitTime");
@@ -86,7 +87,7 @@ public class ObjectGUILocator : MonoBehaviour
 
     private System.Collections.IEnumerator WaitTime()
     {
-        yield return new WaitForSeconds(disableGUIObject.animationTime);
+        yield return new WaitForSeconds(disableGUIObject != null ? disableGUIObject.animationTime : 0f);
         guiCamera = null;
         mainCamera = null;
         Destroy(gameObject);
