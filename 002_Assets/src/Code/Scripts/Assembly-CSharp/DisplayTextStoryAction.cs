@@ -99,6 +99,9 @@ public class DisplayTextStoryAction : StoryAction
 
     private string GetCurrentCharacterName() {
         var currentPlayer = GlobalFarmManagers.instance.playerManager.GetCurrentActiveCharacter();
+        if (currentPlayer == null) {
+            return string.Empty;
+        }
         return ToyHelper.GetCharacterName (currentPlayer.characterType);
     }
 
@@ -137,6 +140,9 @@ public class DisplayTextStoryAction : StoryAction
 
         var clipList = new System.Collections.Generic.List<AudioClip>(clips);
         var pauseTimeList = new System.Collections.Generic.List<float>(pauseTimes);
+        while (pauseTimeList.Count < clipList.Count) {
+            pauseTimeList.Add(0f);
+        }
 
         foreach (var param in parameterClips) {
             switch (param.paramType) {
