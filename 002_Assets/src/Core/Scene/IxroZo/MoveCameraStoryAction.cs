@@ -66,6 +66,7 @@ public class MoveCameraStoryAction : StoryAction {
         }
 
         if (cameraObject != null) {
+            restoreToCameraMode = GameSettings.CameraSetting;
             GameSettings.CameraSetting = GameSettings.CameraMode.TRACK;
             camera = cameraObject.GetComponentInChildren<FarmCamera>();
             camera.currentTrackPosition = currentTrackPosition;
