@@ -25,6 +25,7 @@ public class ParticleEffectStoryAction : StoryAction {
 
     public override void ExecuteAction() {
         for (int i=0;i<particleSystems.Length;i++) {
+            if (particleSystems[i] == null) continue;
             if (enableOrDisable) {
                 particleSystems[i].Play(true);
             } else {
@@ -41,6 +42,7 @@ public class ParticleEffectStoryAction : StoryAction {
     public override void DeinitializeAction(bool reset = false) {
         if (resetAtDeinitialize) {
             for (int i = 0; i < particleSystems.Length; i++) {
+                if (particleSystems[i] == null) continue;
                 if (wasPlayingList[i]) {
                     particleSystems[i].Play(true);
                 } else {
