@@ -66,7 +66,9 @@ public class PathFindStoryAction : StoryAction {
             agent.enabled = true;
             agent.updatePosition = true;
             agent.updateRotation = true;
-            agent.SetDestination(pathFindTo.position);
+            if (pathFindTo != null) {
+                agent.SetDestination(pathFindTo.position);
+            }
             TrackFollower followScript = agent.GetComponent<TrackFollower>();
             if (followScript != null && followScript.enabled) {
                 Debug.Log("The track follower was disabled for PathFindStoryAction.", this);
