@@ -726,11 +726,11 @@ public abstract class PlayerActionArea : MonoBehaviour
         // Disable quick reset - if it's available (like when PowerUp is done)
         AreaControlsGUIController.instance.resetButtonAvailable = false;
 
-        if (NextArea.overrideCameraSettings)
+        if (overrideCameraSettings)
         {
             FarmCamera cam = GlobalFarmManagers.instance.farmCamera;
             if (cam != null)
-                cam.OverrideSettings(NextArea.cameraSettings);
+                cam.OverrideSettings(cameraSettings);
         }
         else
         {
