@@ -20,7 +20,7 @@ public class LocalizedText
             string text = localizedCache;
             if (DateTime.Compare(Localization.LastLocalizationChange, lastTextUpdate) > 0)
             {
-                text = Localization.LT(SourceText);
+                text = localizedCache = Localization.LT(SourceText);
                 if (Localization.LocalizationInitialized)
                     lastTextUpdate = DateTime.Now;
             }
