@@ -87,6 +87,7 @@ public class ObjectTapControl : TapHandler
             {
                 focusedCollider = hit.collider;
                 lastHitPosition = hit.point;
+                found = true;
                 if (behaviour.touchExclusive)
                 {
                     found = true;
