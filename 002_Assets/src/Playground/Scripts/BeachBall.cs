@@ -165,7 +165,7 @@ public class BeachBall : InteractibleObject
         startTime = 0f;
 
         floatingObj.enabled = false;
-        Mathf.SmoothDamp(velocity, -pushDownVelocity, ref velocity, smoothTime);
+        velocity = -pushDownVelocity;
 
         wasInWater = false;
     }
