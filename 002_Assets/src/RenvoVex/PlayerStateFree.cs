@@ -112,7 +112,7 @@ namespace RenvoVex
 
             if (movingTowardsCamPower < -0.4f)
             {
-                Vector3 dir = Vector3.ProjectOnPlane(camDir, movementDirection);
+                Vector3 dir = Vector3.ProjectOnPlane(movementDirection, camDir);
                 dir.Normalize();
                 movementDirection = dir;
             }
