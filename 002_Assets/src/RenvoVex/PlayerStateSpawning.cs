@@ -47,7 +47,7 @@ public class PlayerStateSpawning : PlayerState
     {
         bool reachedDestination = (playerNavAgent.remainingDistance <= playerNavAgent.stoppingDistance) && playerNavAgent.hasPath;
         bool pathComplete = (playerNavAgent.pathStatus == NavMeshPathStatus.PathComplete);
-        bool shouldRefreshPath = (pathComplete || reachedDestination || !playerNavAgent.hasPath || playerNavAgent.isPathStale) && !playerNavAgent.pathPending;
+        bool shouldRefreshPath = (reachedDestination || !playerNavAgent.hasPath || playerNavAgent.isPathStale) && !playerNavAgent.pathPending;
 
         if (shouldRefreshPath)
         {
