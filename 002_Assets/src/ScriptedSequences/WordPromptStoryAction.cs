@@ -488,12 +488,12 @@ public class WordPromptStoryAction : StoryAction
             // Set highlighting if necessary.
             for (int i = 0; i < audioSettings.Length; i++)
             {
-                if (audioSettings[i].index == currentAudioClip)
+                if (i == currentAudioClip)
                 {
                     clip = audioSettings[i].clip;
                     if (audioSettings[i].clipType == AudioType.letter)
                     {
-                        WordPromptController.instance.HighlightIndex(i);
+                        WordPromptController.instance.HighlightIndex(audioSettings[i].index);
                     }
                     else if (audioSettings[i].clipType == AudioType.word)
                     {
