@@ -218,10 +218,11 @@ public class FarmCamera : MonoBehaviour
 		float newFov = 2f * Mathf.Atan (height * 0.5f / targetDistance) * Mathf.Rad2Deg;
 	
 		
-        CameraTarget[] newTargets = new CameraTarget[2];
+        CameraTarget[] newTargets = new CameraTarget[Targets.Length > 0 ? 2 : 1];
 
-        newTargets[0] = new CameraTarget(Targets[0].target, 0.5f);
-        newTargets[1] = new CameraTarget(target, 0.5f);
+        if (Targets.Length > 0)
+            newTargets[0] = new CameraTarget(Targets[0].target, 0.5f);
+        newTargets[newTargets.Length - 1] = new CameraTarget(target, 0.5f);
         Targets = newTargets;
 
         settings.CameraFOV = newFov;
@@ -445,13 +446,17 @@ public class FarmCamera : MonoBehaviour
                 }
 
                 int fn = 0;
-                int sn = 0;
+                int sn = ws.Length > 1 ? 1 : 0;
 
                 for (int i = 0; i < ws.Length; i++)
                     if (ws[i] < ws[fn])
                     {
                         sn = fn;
                         fn = i;
+                    }
+                    else if (i != fn && ws[i] < ws[sn])
+                    {
+                        sn = i;
                     }
 
                 // swap if backward
