@@ -402,7 +402,8 @@ public class SoundGroup : MonoBehaviour
                 // slow down the process because of the iterations required.
                 bool firstPlay = prio == exclusivePrio;
                 exclusivePrio = prio;
-                exclusivePlayingCount++;
+                if (!isExclusive)
+                    exclusivePlayingCount++;
                 isExclusive = true;
                 isWaitingExclusive = false;
 
@@ -607,6 +608,15 @@ public class SoundGroup : MonoBehaviour
                 {
                     group.Value.SetVolumeMod(groupVolume);
                 }
+            }
+            else if (exclusiveOtherFadeTime > 0 && group.Value.VolumeMod != 1f)
+            {
+                GlobalFarmManagers.RunCoroutine(InterpolateGroupVolumeModRoutine(group.Value,
+                    group.Value.VolumeMod, 1f, exclusiveOtherFadeTime));
+            }
+            else if (exclusiveOtherFadeTime <= 0)
+            {
+                group.Value.SetVolumeMod(1f);
             }
         }
     }
