@@ -256,6 +256,7 @@ public class Spline {
     }
 
     public void GetVelocity(float s, out Vector3 result) {
+        if (path.Length <= 1) { result = Vector3.zero; return; }
         s = WrapS(s);
         int p1 = Mathf.FloorToInt(s), 
             p0 = p1 - 1, 
@@ -309,6 +310,7 @@ public class Spline {
     }
 
     public void GetAcceleration(float s, out Vector3 result) {
+        if (path.Length <= 1) { result = Vector3.zero; return; }
         s = WrapS(s);
         int p1 = Mathf.FloorToInt(s), 
             p0 = p1 - 1, 
@@ -363,6 +365,7 @@ public class Spline {
     }
 
     public void GetRotation(float s, out Quaternion result) {
+        if (path.Length <= 1) { result = Quaternion.identity; return; }
         s = WrapS(s);
         int p1 = Mathf.FloorToInt(s), 
             p0 = p1 - 1, 
