@@ -97,7 +97,7 @@ class LocalizedUIText: LocalizedTextBehaviour
             string line = lines[i];
             int indexToMoveTo = 0;
             bool cantCut = false;
-            while (MeasureLineWidth(line, fontSize, settingsForMeasurement) > maxWidth && !cantCut) {
+            while (line.Length > 1 && MeasureLineWidth(line, fontSize, settingsForMeasurement) > maxWidth && !cantCut) {
                 for (int n = line.Length - 1; n > 0; n--) {
                     if (char.IsWhiteSpace(line[n])) {
                         line = line.Substring(0, n);
