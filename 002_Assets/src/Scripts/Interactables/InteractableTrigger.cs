@@ -10,6 +10,8 @@ public class InteractableTrigger : InteractibleObject
 
     protected void Update()
     {
+        base.Update();
+
         if (collectTriggersInRuntime)
         {
             if (transform.childCount != lastChildCount)
