@@ -37,7 +37,7 @@ public class TriggerMoveSpike : BaseTrigger
             for (int i = 0; i < outPositions.Length; i++)
             {
                 Vector3 worldPos = moveTransforms[i].TransformPoint(outPos);
-                outPositions[i] = moveTransforms[i].InverseTransformPoint(worldPos);
+                outPositions[i] = moveTransforms[i].parent.InverseTransformPoint(worldPos);
             }
         }
         else
