@@ -46,6 +46,7 @@ public class ActorInteractStoryAction : StoryAction
         {
             PlayerManager.SpawnedCharacterInfo character = GlobalFarmManagers.instance.playerManager.GetCurrentActiveCharacter();
             actor = character.characterObject;
+            actorInteraction = null;
         }
 
         // get interaction component
