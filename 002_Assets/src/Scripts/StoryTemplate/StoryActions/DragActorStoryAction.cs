@@ -176,7 +176,7 @@ public class ActorDragStoryAction : StoryAction
         }
 
         // get the actor's Drag component
-        if (actor != null && draggable == null)
+        if (actor != null && (draggable == null || draggable.gameObject != actor))
         {
             draggable = actor.GetComponent<DraggableActor>();
 
@@ -302,6 +302,13 @@ public class ActorDragStoryAction : StoryAction
     public override void DeinitializeAction(bool reset = false)
     {
         isDone = false;
+
+        // stop dragging
+        if (draggable != null && draggable.enabled)
+        {
+            draggable.StopDrag(false);
+            draggable.enabled = false;
+        }
 
         // restore destination point
         if (snapDestToGround && dragDestination != null)
