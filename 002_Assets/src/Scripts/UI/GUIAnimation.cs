@@ -225,7 +225,7 @@ public sealed class GUIAnimation : MonoBehaviour
 		for(int i=0; i<runningAnimations.Count; ++i)
 		{
 			BaseAnimation anim = runningAnimations[i];
-			if(anim.Category == animCategory)
+			if(anim.Category == animCategory && !anim.IsFinished)
 			{
 				replacedAnim = anim;
 				break;
@@ -852,7 +852,7 @@ public sealed class GUIAnimation : MonoBehaviour
 		{
 			float angle = t * Mathf.PI * 2.0f * BaseShakeCount;
 			float sin = Mathf.Sin(angle) * intensity;
-			float cos = Mathf.Cos(angle * 0.5f) * intensity * 0.5f;
+			float cos = Mathf.Sin(angle * 0.5f) * intensity * 0.5f;
 			Vector3 changedPos = originPosition + new Vector3(cos, sin, 0.0f);
 
 			if(local)
