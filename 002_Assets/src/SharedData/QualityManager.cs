@@ -84,7 +84,13 @@ public class QualityManager : ScriptableObject
 
     public void Setup()
     {
+#if UNITY_IOS
+        qualityLevels = IOSQualityLevels;
+#elif UNITY_STANDALONE
+        qualityLevels = StandaloneQualityLevels;
+#else
         qualityLevels = AndroidQualityLevels;
+#endif
         qualityLevels.SetupIndex();
     }
 
