@@ -74,6 +74,10 @@ public class BlendModifyStoryAction : SimpleStoryAction
                 Debug.LogWarning("BlendModifyStoryAction requires a blend material or blend object setup.", this);
             }
         }
+        else
+        {
+            defaultValue = blendMaterial.GetFloat("_BlendValue");
+        }
     }
 
     /// <summary>
