@@ -28,12 +28,16 @@ public abstract class TapHandler : MonoBehaviour
             CheckTaps(ref selfFocusCollider);
     }
 
+    private void Update()
+    {
+        CheckTapsSelf();
+    }
+
     protected void Awake()
     {
+        TapSequencer sequencer = TapSequencer.instance;
         if (useTapSequencer)
-            TapSequencer.instance.Add(this);
-        else
-            InvokeRepeating("CheckTapsSelf", 0f, 0f);
+            sequencer.Add(this);
     }
 
     protected void OnDestroy()
