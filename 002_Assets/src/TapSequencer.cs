@@ -61,7 +61,7 @@ public class TapSequencer : MonoBehaviour
         }
         else
         {
-            touch.last = !touch.down;
+            touch.last = touch.down;
             touch.down = false;
             touch.first = false;
         }
