@@ -41,8 +41,10 @@ namespace SeldeNix {
         public override IEnumerator Synchronize() {
             // Load and save binary storage file
             isDownloading = true;
-            Load();
+            bool loaded = Load();
             isDownloading = false;
+            if (!loaded)
+                yield break;
 
             isUploading = true;
             Save();
