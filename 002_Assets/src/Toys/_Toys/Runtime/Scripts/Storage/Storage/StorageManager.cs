@@ -174,6 +174,7 @@ public static class Storage {
             // Start synchronization
             if (Synchronize())
                 break;
+            yield return null;
         }
     }
 
