@@ -86,7 +86,7 @@ public class WordPromptController : MonoBehaviour {
 			// This is not automatic because the pivot is in the center of each letter, not the left edge.
 			if (letterControllers.Count > 0) {
 				for (int i=0; i<letterControllers.Count; ++i) {
-					Vector3 originalPos = letterControllers[i].transform.position;
+					Vector3 originalPos = letterControllers[i].transform.localPosition;
 					float letterWidth = letterControllers[i].GetComponent<Renderer>().bounds.size.x + letterSeparation;
 					Vector3 localPosition = new Vector3(originalPos.x + letterWidth * 0.5f + (letterWidth*i) - (totalWidth * 0.5f), 0, -5);
 					letterControllers[i].transform.localPosition = localPosition;
