@@ -62,6 +62,7 @@ public class WordPromptLetterController : MonoBehaviour {
 		// Use this for initialization
 		void Start () {
 			transform.localScale = originalScale;
+			desiredScale = originalScale;
 			highlightScale = originalScale * highlightScaleModifier;
 			promptingScale = originalScale * promptingScaleModifier;
 		}
