@@ -275,7 +275,7 @@ public sealed class Nemie : MonoBehaviour {
         this.specialInteraction = this.GetComponentInChildren<NemieSpecialInteraction>();
         this.nemieOffset = this.GetComponent<NemieOffset>();
         this.currentRandomMovementTarget = this.transform.position;
-        this.spawnSoundLength = this.soundController.nemieSpawnSound.length + this.nemieSpawnSoundDelay;
+        this.spawnSoundLength = (this.soundController != null ? this.soundController.nemieSpawnSound.length : 0f) + this.nemieSpawnSoundDelay;
         this.didSpawnSound = false;
 
         this.spawning = true;
