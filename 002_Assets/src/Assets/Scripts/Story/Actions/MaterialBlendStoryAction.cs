@@ -80,6 +80,7 @@ public class MaterialBlendStoryAction : StoryAction
 			
 			current = GlobalFarmManagers.instance.playerManager.GetCurrentActiveCharacter();
 			actor = current.characterObject;
+			renderer = null;
 		}
 	}
 	public override void ExecuteAction()
