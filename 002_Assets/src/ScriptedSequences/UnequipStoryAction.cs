@@ -26,7 +26,10 @@ public class UnequipStoryAction : SimpleStoryAction
         {
             PlayerManager.SpawnedCharacterInfo characterInfo =
              GlobalFarmManagers.instance.playerManager.GetCurrentActiveCharacter();
-            equipment = characterInfo.characterObject.GetComponentInChildren<CharacterEquip>();
+            if (characterInfo != null)
+            {
+                equipment = characterInfo.characterObject.GetComponentInChildren<CharacterEquip>();
+            }
         }
 
         if (equipment == null && actor != null)
