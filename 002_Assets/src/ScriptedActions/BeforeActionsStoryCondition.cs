@@ -23,7 +23,7 @@ public class BeforeActionsStoryCondition : StoryCondition
     {
         for (int i = 0; i < actions.Length; i++)
         {
-            if (actions[i].IsActionDone())
+            if (actions[i] != null && actions[i].IsActionDone())
             {
                 return false;
             }
