@@ -36,7 +36,7 @@ public class WaitActionsStoryCondition : StoryCondition
 		for (int i = 0; i < this.actions.Length; i++)
 		{
 			// Check if this one is done
-			if (this.actions[i].IsActionDone())
+			if (this.actions[i] != null && this.actions[i].IsActionDone())
 			{
 				doneCount++;
 
