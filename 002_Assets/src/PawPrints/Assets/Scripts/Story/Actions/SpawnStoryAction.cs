@@ -182,7 +182,7 @@ public class SpawnStoryAction : StoryAction
     {
         PlayerManager.SpawnedCharacterInfo spawnedInfo = GlobalFarmManagers.instance.playerManager.GetCurrentActiveCharacter();
 
-        GameObject prefab = GetPrefab(spawnedInfo.characterType);
+        GameObject prefab = GetPrefab(spawnedInfo != null ? spawnedInfo.characterType : default(Toys.ToyType));
 
         if (prefab != null)
         {
