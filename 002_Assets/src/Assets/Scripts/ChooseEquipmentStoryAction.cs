@@ -68,7 +68,7 @@ public class ChooseEquipmentStoryAction : StoryAction
 
         if( playerTarget ) {
             PlayerManager.SpawnedCharacterInfo spawnedCharacter = GlobalFarmManagers.instance.playerManager.GetCurrentActiveCharacter();
-            GameObject characterObj = spawnedCharacter.characterObject;
+            GameObject characterObj = spawnedCharacter != null ? spawnedCharacter.characterObject : null;
             if( characterObj != null ) {
                 equipment = characterObj.GetComponentInChildren<CharacterEquip>();
 			}
