@@ -59,7 +59,7 @@ public class ChooseCureStoryAction : StoryAction
 			if( worldSpaceTransform ) {
 				choicesHud.SetPosition( worldSpaceTransform.position, worldSpaceOffset, viewportOffset );
 			}
-			else {
+			else if( activeCharacter != null ) {
 				choicesHud.SetPosition( activeCharacter.characterObject.transform.position, worldSpaceOffset, viewportOffset );
 			}
 			choicesHud.SetIcons( choices, null, null, false );
