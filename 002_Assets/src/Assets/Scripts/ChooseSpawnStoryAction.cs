@@ -245,7 +245,7 @@ public class ChooseSpawnStoryAction : StoryAction
 			
 			//Spawn the prefab if we have one
             PlayerManager.SpawnedCharacterInfo characterInfo = GlobalFarmManagers.instance.playerManager.GetCurrentActiveCharacter();
-            GameObject objectToSpawn = choices[ foundIndex ].GetPrefab( characterInfo.characterType );
+            GameObject objectToSpawn = choices[ foundIndex ].GetPrefab( characterInfo != null ? characterInfo.characterType : default( ToyType ) );
             this.SpawnChoice( objectToSpawn );
 			
 			if( choiceSound != null )
