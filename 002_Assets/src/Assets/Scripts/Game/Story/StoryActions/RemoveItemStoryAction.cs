@@ -14,9 +14,9 @@ public class RemoveItemStoryAction : StoryAction
         if (!isActionDone)
         {
             PlayerManager.SpawnedCharacterInfo playerInfo = GlobalFarmManagers.instance.playerManager.GetCurrentActiveCharacter();
-            GameObject playerObject = playerInfo.characterObject;
+            GameObject playerObject = playerInfo != null ? playerInfo.characterObject : null;
 
-            Transform gObj = playerObject.transform.Search(removeName);
+            Transform gObj = playerObject != null ? playerObject.transform.Search(removeName) : null;
             if (gObj != null)
             {
                 GameObject.Destroy(gObj.gameObject);
