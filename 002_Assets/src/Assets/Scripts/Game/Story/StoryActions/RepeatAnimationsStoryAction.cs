@@ -32,9 +32,11 @@ public class RepeatAnimationsStoryAction : StoryAction
 
         if (actorIsPlayer) {
             PlayerManager.SpawnedCharacterInfo playerInfo = GlobalFarmManagers.instance.playerManager.GetCurrentActiveCharacter();
-            actorObject = playerInfo.characterObject;
-            actorAnimator = actorObject.GetComponentInChildren<Animator>();
-            playerAnim =  actorObject.GetComponentInChildren<PlayerAnimationControl>();
+            if (playerInfo != null) {
+                actorObject = playerInfo.characterObject;
+                actorAnimator = actorObject.GetComponentInChildren<Animator>();
+                playerAnim =  actorObject.GetComponentInChildren<PlayerAnimationControl>();
+            }
         }
 
         if (actorAnimator == null && actorObject == null) {
