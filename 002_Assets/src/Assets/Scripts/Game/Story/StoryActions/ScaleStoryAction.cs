@@ -23,7 +23,7 @@ public class ScaleStoryAction : StoryAction
         scalingDone = false;
         if (actorIsPlayer) {
             PlayerManager.SpawnedCharacterInfo playerInfo = GlobalFarmManagers.instance.playerManager.GetCurrentActiveCharacter();
-            actor = playerInfo.characterObject.transform;
+            actor = playerInfo != null ? playerInfo.characterObject.transform : null;
         }
 
         if (actor == null) {
