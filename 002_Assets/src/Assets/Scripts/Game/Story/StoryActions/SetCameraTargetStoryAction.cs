@@ -10,8 +10,10 @@ public class SetCameraTargetStoryAction : SimpleStoryAction {
 
         if (playerIsTarget) {
             PlayerManager.SpawnedCharacterInfo playerInfo = GlobalFarmManagers.instance.playerManager.GetCurrentActiveCharacter();
-            targets = new FarmCamera.CameraTarget[1];
-            targets[0] = new FarmCamera.CameraTarget(playerInfo.characterObject.transform, 1.0f);
+            if (playerInfo != null) {
+                targets = new FarmCamera.CameraTarget[1];
+                targets[0] = new FarmCamera.CameraTarget(playerInfo.characterObject.transform, 1.0f);
+            }
         }
 	}
 
