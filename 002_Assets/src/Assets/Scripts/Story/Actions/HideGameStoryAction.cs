@@ -29,7 +29,7 @@ public class HideGameStoryAction : StoryAction
 			PlayerManager.SpawnedCharacterInfo current;
 			
 			current = GlobalFarmManagers.instance.playerManager.GetCurrentActiveCharacter();
-			hideObject = current.characterObject.transform;
+			hideObject = current != null ? current.characterObject.transform : null;
 		}
 		
 		if (hideObject == null) {
