@@ -36,13 +36,13 @@ public class LookAtPointStoryAction : StoryAction
 			PlayerManager.SpawnedCharacterInfo current;
 
 			current = GlobalFarmManagers.instance.playerManager.GetCurrentActiveCharacter();
-			lookAtPoint = current.characterObject.transform;
+			lookAtPoint = current != null ? current.characterObject.transform : null;
 		}
 		if (rotatePlayer) {
 			PlayerManager.SpawnedCharacterInfo current;
 			
 			current = GlobalFarmManagers.instance.playerManager.GetCurrentActiveCharacter();
-			storyAgent = current.characterObject;
+			storyAgent = current != null ? current.characterObject : null;
 		}
 		if (lookAtPoint == null) {
 			lookAtPoint = this.transform;
