@@ -79,7 +79,7 @@ public class MaterialBlendStoryAction : StoryAction
 			PlayerManager.SpawnedCharacterInfo current;
 			
 			current = GlobalFarmManagers.instance.playerManager.GetCurrentActiveCharacter();
-			actor = current.characterObject;
+			actor = current != null ? current.characterObject : null;
 			renderer = null;
 		}
 	}
