@@ -15,7 +15,7 @@ public class TrackFollowerStoryCondition : StoryCondition
 			if (actorIsPlayer)
 			{
 				PlayerManager.SpawnedCharacterInfo spawnInfo = GlobalFarmManagers.instance.playerManager.GetCurrentActiveCharacter();
-				this.trackFollower = spawnInfo.characterObject.GetOrAddComponent<TrackFollower>();
+				this.trackFollower = spawnInfo != null ? spawnInfo.characterObject.GetOrAddComponent<TrackFollower>() : null;
 				Debug.LogWarning("Trackfollowerstorycondition is using player");
 			}
 			else if (this.trackFollowerObj != null)
