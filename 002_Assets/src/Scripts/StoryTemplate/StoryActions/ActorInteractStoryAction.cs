@@ -45,7 +45,7 @@ public class ActorInteractStoryAction : StoryAction
         if (actorIsPlayer)
         {
             PlayerManager.SpawnedCharacterInfo character = GlobalFarmManagers.instance.playerManager.GetCurrentActiveCharacter();
-            actor = character.characterObject;
+            actor = character != null ? character.characterObject : null;
             actorInteraction = null;
         }
 
