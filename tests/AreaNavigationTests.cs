@@ -96,5 +96,27 @@ namespace Tests
             Assert.False(GlobalFarmManagers.instance.map.IsTeleporting);
             Assert.False(ScreenFade.IsFaded);
         }
+
+        [Fact]
+        public void TeleportingToAMapAreaThatItsLoadedSceneGroupLacksEndsTheTeleportInTheCurrentArea()
+        {
+            string objects = StoryGame.FinishedArea("Intro", """
+                "areaID": { "key": "intro", "storyBook": "teleport-missing", "id": "intro" }
+                """) + """
+                , { "name": "AreaManager", "components": [ { "type": "AreaManager", "fields": { "areas": [ { "areaName": "Lake", "sceneGroup": "Forest" } ] } } ] }
+                """;
+            string map = """[ { "areaID": "lake", "areaKey": "lake", "storybookKey": "teleport-missing", "areaName": "Lake" } ]""";
+            string forest = """{ "name": "Forest", "objects": [ { "name": "Forest", "components": [ { "type": "SceneGroup" } ] }, { "name": "Tree", "parent": "Forest" } ] }""";
+            string areas = """[ { "areaID": "intro", "storyBook": "teleport-missing" }, { "areaID": "lake", "storyBook": "teleport-missing" } ]""";
+            string products = """[ { "productID": "free-stories", "free": true, "areaIDs": [ "intro", "lake" ] } ]""";
+            PlayerRun run = Game.Load(StoryGame.Json(objects, areas, products, map: map, scenes: forest), 0.5f);
+
+            Assert.True(GlobalFarmManagers.instance.map.TeleportKey("lake"));
+            run.Step(2f);
+            Assert.NotNull(Build.FindInScenes("Forest/Tree"));
+            Assert.Same(Build.FindInScenes("Intro").GetComponent<StoryActionArea>(), Map.CurrentArea);
+            Assert.False(GlobalFarmManagers.instance.map.IsTeleporting);
+            Assert.False(ScreenFade.IsFaded);
+        }
     }
 }

@@ -20,6 +20,20 @@ namespace Tests
             """;
         }
 
+        // The choice HUD: a hidden window of three buttons.
+        static string Hud()
+        {
+            return $$"""
+            { "name": "Choices", "parent": "GUI", "components": [ { "type": "ChoicesHudGUIController", "fields": {
+                "choicesWindow": { "ref": "GUI/Choices/Window" },
+                "buttons": [ { "ref": "GUI/Choices/Window/Choice0" }, { "ref": "GUI/Choices/Window/Choice1" }, { "ref": "GUI/Choices/Window/Choice2" } ],
+                "buttonBackgrounds": [ { "ref": "GUI/Choices/Window/Back0" }, { "ref": "GUI/Choices/Window/Back1" }, { "ref": "GUI/Choices/Window/Back2" } ],
+                "backgroundIcons": [ { "asset": "round" }, { "asset": "round" }, { "asset": "round" } ] } } ] },
+            { "name": "Window", "parent": "GUI/Choices", "active": false, "components": [ { "type": "GUIWindow", "fields": { "animationTime": 0.2 } } ] },
+            {{Button(0)}} {{Button(1)}} {{Button(2)}}
+            """;
+        }
+
         // The story asks which fruit to pick (the mask hides the pear); picking one shows that fruit.
         static string Scene(string choose, string input)
         {
@@ -29,13 +43,7 @@ namespace Tests
                 "stageConditions": [ { "ref": "Intro/StoryActions/Stage0/PickApple" }, { "ref": "Intro/StoryActions/Stage0/PickPear" }, { "ref": "Intro/StoryActions/Stage0/PickPlum" } ]
                 """,
                 $$"""
-                { "name": "Choices", "parent": "GUI", "components": [ { "type": "ChoicesHudGUIController", "fields": {
-                    "choicesWindow": { "ref": "GUI/Choices/Window" },
-                    "buttons": [ { "ref": "GUI/Choices/Window/Choice0" }, { "ref": "GUI/Choices/Window/Choice1" }, { "ref": "GUI/Choices/Window/Choice2" } ],
-                    "buttonBackgrounds": [ { "ref": "GUI/Choices/Window/Back0" }, { "ref": "GUI/Choices/Window/Back1" }, { "ref": "GUI/Choices/Window/Back2" } ],
-                    "backgroundIcons": [ { "asset": "round" }, { "asset": "round" }, { "asset": "round" } ] } } ] },
-                { "name": "Window", "parent": "GUI/Choices", "active": false, "components": [ { "type": "GUIWindow", "fields": { "animationTime": 0.2 } } ] },
-                {{Button(0)}} {{Button(1)}} {{Button(2)}}
+                {{Hud()}}
                 { "name": "Variables" },
                 { "name": "Fruit", "parent": "Variables", "components": [ { "type": "IntStoryVariable", "fields": { "value": -1 } } ] },
                 { "name": "Offered", "parent": "Variables", "components": [ { "type": "IntStoryVariable", "fields": { "value": 5 } } ] },
@@ -94,6 +102,24 @@ namespace Tests
 
             run.Step(0.5f);
             AssertPlumPicked();
+        }
+
+        [Fact]
+        public void AHatChoiceSetOnlyForAnotherCharacterShowsNoPromptAndTheStoryGoesOn()
+        {
+            Game.Load(MediaGame.Build(
+                """ "stageActions": [ { "ref": "Intro/StoryActions/Stage0/ChooseHat" } ] """,
+                $$"""
+                {{Hud()}}
+                { "name": "ChooseHat", "parent": "Intro/StoryActions/Stage0", "components": [ { "type": "ChooseEquipmentStoryAction", "fields": {
+                    "playerTarget": true, "promptTransform": { "ref": "Intro/CameraTarget" },
+                    "equipmentChoices": [ { "characterType": "pup", "choices": [ { "itemID": 1, "itemIcon": { "asset": "tophat" } }, { "itemID": 2, "itemIcon": { "asset": "crown" } } ] } ] } } ] },
+                """,
+                """{ "type": "Sprite", "name": "round" }, { "type": "Sprite", "name": "tophat" }, { "type": "Sprite", "name": "crown" },""",
+                gui: """ "ChoicesHud": { "ref": "GUI/Choices" }, """), 1f);
+            Assert.False(Build.FindInScenes("GUI/Choices/Window").activeSelf);
+            Assert.True(Build.FindInScenes("Intro").GetComponent<StoryActionArea>().AreaDone);
+            Assert.DoesNotContain(Runtime.Log, l => l.Contains("Exception"));
         }
     }
 }

@@ -38,6 +38,25 @@ namespace Tests
             Assert.Contains("Time.time = 1.5", output);
         }
 
+        [Fact]
+        public void AnExitDialogueWindowLeftOpenInTheSceneIsHiddenAtStartSoTheFirstEscapeDoesNotQuit()
+        {
+            Game.Load("""
+                {
+                  "frameRate": 20,
+                  "scenes": [ { "name": "GUI", "objects": [
+                    { "name": "Exit Dialogue", "components": [ { "type": "ExitDialogue", "fields": { "window": { "ref": "Exit Window" } } } ] },
+                    { "name": "Exit Window", "components": [ { "type": "GUIWindow", "fields": { "appearAnimation": "Scale" } } ] }
+                  ] } ],
+                  "input": [ { "time": 0.5, "key": "Escape" }, { "time": 0.55, "key": "Escape", "down": false } ]
+                }
+                """, 1f);
+
+            Assert.False(Build.FindInScenes("Exit Window").activeSelf);
+            Assert.DoesNotContain(Runtime.Log, l => l.EndsWith("Exit Dialogue: Application Quit"));
+            Assert.False(Runtime.QuitRequested);
+        }
+
         const string Menu = """
             {
               "frameRate": 20,

@@ -111,6 +111,26 @@ namespace Tests
         }
 
         [Fact]
+        public void TheCharactersNameClipIsSaidWhereItIsPutEvenWhenPausesAreSetForOnlySomeClips()
+        {
+            PlayerRun run = Start(Scene(""" "stageActions": [ { "ref": "Intro/StoryActions/Stage0/SetColour" }, { "ref": "Intro/StoryActions/Stage0/Greet" } ]""",
+                objects: """
+                { "name": "Greet", "parent": "Intro/StoryActions/Stage0", "components": [ { "type": "DisplayTextStoryAction", "fields": {
+                    "textID": "STORY_SHIP", "waitForActions": [ { "ref": "Intro/StoryActions/Stage0/SetColour" } ], "HighlightTimes": [ 0.2, 0.2, 0.2, 0.2, 0.2 ],
+                    "narrativeVoice": [ { "asset": "voice1" }, { "asset": "voice2" }, { "asset": "voice3" } ], "timeBetweenClips": [ 0 ],
+                    "parameterClips": [ { "paramType": "CurrentCharacter", "typeString": "bee", "insertAtIndex": 2, "audioClip": { "asset": "beeName" } } ] } } ] },
+                """,
+                assets: """{ "type": "AudioClip", "name": "voice3", "fields": { "m_Length": 0.5 } },"""));
+            List<string> heard = Run(run, 2.5f);
+
+            Transform sentence = Build.FindInScenes("GUI/Story Text/Sentence").transform;
+            Assert.Equal(new[] { "Bee", "sees", "the", "red", "ship", "!" }, Enumerable.Range(0, sentence.childCount).Select(i => sentence.GetChild(i).GetComponent<RallanorTextMesh>().text));
+            Assert.Equal(new[] { "voice1 narrator", "voice2 narrator", "beeName narrator", "voice3 narrator" }, heard);
+            Assert.True(Build.FindInScenes("Intro").GetComponent<StoryActionArea>().AreaDone);
+            Assert.DoesNotContain(Runtime.Log, l => l.Contains("Exception"));
+        }
+
+        [Fact]
         public void TheTitleCardShowsTheTitleThenItsLetterIconsOneByOneAndIsRemovedAfterItsTime()
         {
             PlayerRun run = Start(Scene(""" "stageActions": [ { "ref": "Intro/StoryActions/Stage0/Title" } ]"""));

@@ -70,5 +70,18 @@ namespace Tests
             Assert.Contains("Base_Nemie(Clone)/Nemie.ActiveBehaviour = null", output);
             Assert.DoesNotContain("Nemie, NemieTurnadoBehaviour]", output);
         }
+
+        [Fact]
+        public void AColourChangeOnANemieWithoutASkinnedMeshRunsItsTimeAndEnds()
+        {
+            string output = Game.Play(Scene("""
+                { "name": "Nemie_A", "components": [
+                    { "type": "NemieSpecialInteraction", "fields": { "defaultBehaviours": [ { "chance": 1, "behaviour": { "ref": "Nemie_A" } } ] } },
+                    { "type": "NemieChangeColorBehaviour", "fields": { "changeColors": [ [1, 0, 0, 1] ], "activeTime": 1 } } ] }
+                """, "\"Base_Nemie(Clone)/Nemie.ActiveBehaviour\""));
+
+            Assert.DoesNotContain("Exception", output);
+            Assert.Contains("Base_Nemie(Clone)/Nemie.ActiveBehaviour = null", output);
+        }
     }
 }

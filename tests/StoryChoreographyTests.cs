@@ -53,6 +53,30 @@ namespace Tests
         }
 
         [Fact]
+        public void AnEmoteLeftShowingDoesNotHoldUpTheStory()
+        {
+            string stages = """
+                { "stageActions": [ { "ref": "Intro/StoryActions/Stage0/Emote" } ] },
+                { "stageActions": [ { "ref": "Intro/StoryActions/Stage1/Attach" } ] }
+                """;
+            string objects = """
+                { "name": "Stage0", "parent": "Intro/StoryActions" },
+                { "name": "Emote", "parent": "Intro/StoryActions/Stage0", "components": [ { "type": "EmoteStoryAction", "fields": {
+                    "emoteID": "Good", "playerIsParent": true } } ] },
+                { "name": "Stage1", "parent": "Intro/StoryActions" },
+                { "name": "Attach", "parent": "Intro/StoryActions/Stage1", "components": [ { "type": "AttachTransformStoryAction", "fields": {
+                    "attachThis": { "ref": "Balloon" }, "attachToPlayer": true, "attachToChildName": "Bip01 R Hold", "attachOffset": true, "attachLocalPos": [0, 0.2, 0] } } ] },
+                { "name": "Balloon", "position": [5, 0, 5] }
+                """;
+            Game.Load(ActorGame.Build(stages, objects, Bubble, Bee), 1.5f);
+            GameObject bubble = Build.FindInScenes("Player(Clone)/Bee(Clone)/Emote Bubble(Clone)");
+            Assert.True(bubble.GetComponent<Animator>().GetBool("good"));
+            Assert.True(bubble.activeSelf);
+            Assert.Equal(true, PlayerRun.Value("Intro/StoryActionArea.AreaDone"));
+            Assert.Equal(new Vector3(0, 0.2f, 0), Build.FindInScenes("Player(Clone)/Bee(Clone)/Bip01 R Hold/Balloon").transform.localPosition);
+        }
+
+        [Fact]
         public void ADraggedActorLetGoShortOfItsPenGoesBackAndSnapsIntoThePenOnceDraggedThere()
         {
             string stages = """{ "stageActions": [ { "ref": "Intro/StoryActions/Stage0/Idle" }, { "ref": "Intro/StoryActions/Stage0/Drag" } ] }""";

@@ -185,6 +185,37 @@ namespace Tests
         }
 
         [Fact]
+        public void AnActionWaitingForAnyOfItsActionsGoesOnWhenALaterOneIsDone()
+        {
+            string objects = StoryGame.Area("Intro", """
+                "areaID": { "key": "intro", "storyBook": "any", "id": "intro" },
+                "storyStages": [ { "stageActions": [ { "ref": "Intro/StoryActions/Stage0/Lamp" }, { "ref": "Intro/StoryActions/Stage0/Chime" }, { "ref": "Intro/StoryActions/Stage0/Door" } ],
+                                   "stageConditions": [ { "ref": "Intro/StoryActions/Stage0/Continue" } ] } ]
+                """, "Stage0") + """
+                , { "name": "Lamp", "parent": "Intro/StoryActions/Stage0", "components": [ { "type": "EnableDisableStoryAction", "fields": {
+                      "gameObj": { "ref": "Props/Lamp" }, "enableOrDisable": true, "actionDelay": 0.5 } } ] },
+                  { "name": "Rung", "parent": "Intro/StoryActions/Stage0", "components": [ { "type": "BoolStoryCondition" } ] },
+                  { "name": "Chime", "parent": "Intro/StoryActions/Stage0", "components": [ { "type": "EnableDisableStoryAction", "fields": {
+                      "gameObj": { "ref": "Props/Chime" }, "enableOrDisable": true, "isOptional": true, "waitForConditions": [ { "ref": "Intro/StoryActions/Stage0/Rung" } ] } } ] },
+                  { "name": "Continue", "parent": "Intro/StoryActions/Stage0", "components": [ { "type": "ContinueStoryCondition" } ] },
+                  { "name": "Door", "parent": "Intro/StoryActions/Stage0", "components": [ { "type": "EnableDisableStoryAction", "fields": {
+                      "gameObj": { "ref": "Props/Door" }, "enableOrDisable": true, "waitForAnyAction": true,
+                      "waitForActions": [ { "ref": "Intro/StoryActions/Stage0/Chime" }, { "ref": "Intro/StoryActions/Stage0/Lamp" } ],
+                      "waitForConditions": [ { "ref": "Intro/StoryActions/Stage0/Continue" } ] } } ] },
+                  { "name": "Props" },
+                  { "name": "Lamp", "parent": "Props", "active": false },
+                  { "name": "Chime", "parent": "Props", "active": false },
+                  { "name": "Door", "parent": "Props", "active": false }
+                """;
+            PlayerRun run = Game.Load(StoryGame.Json(objects, """[ { "areaID": "intro", "storyBook": "any" } ]""", input: StoryGame.Tap(2f)), 1.8f);
+            Assert.True(StoryGame.Active("GUI/AreaControls/RightArrow"));
+
+            run.Step(1f);
+            Assert.True(StoryGame.Active("Props/Door"));
+            Assert.False(StoryGame.Active("Props/Chime"));
+        }
+
+        [Fact]
         public void SkippingAnUnfinishedStoryFadesOutRunsItsFinalStageAndFadesInOnTheNextAreaWithoutCompletingIt()
         {
             string objects = StoryGame.Area("Intro", """
@@ -240,6 +271,30 @@ namespace Tests
 
             run.Step(1f);
             Assert.Equal(2, Runtime.Log.Count(l => l.EndsWith("Entering action area: Intro")));
+            Assert.True(StoryGame.Active("Lamp"));
+        }
+
+        [Fact]
+        public void ARepeatableStoryStartsOverByItselfWhenFinished()
+        {
+            string objects = StoryGame.Area("Intro", """
+                "areaID": { "key": "intro", "storyBook": "repeat", "id": "intro" }, "isRepeatable": true, "useRepeat": true,
+                "storyStages": [ { "stageActions": [ { "ref": "Intro/StoryActions/Stage0/Light" } ] }, { "stageActions": [ { "ref": "Intro/StoryActions/Stage1/Dim" } ] } ]
+                """, "Stage0", "Stage1") + """
+                , { "name": "Light", "parent": "Intro/StoryActions/Stage0", "components": [ { "type": "EnableDisableStoryAction", "fields": {
+                      "gameObj": { "ref": "Lamp" }, "enableOrDisable": true, "actionDelay": 0.5 } } ] },
+                  { "name": "Dim", "parent": "Intro/StoryActions/Stage1", "components": [ { "type": "EnableDisableStoryAction", "fields": {
+                      "gameObj": { "ref": "Lamp" }, "enableOrDisable": false, "actionDelay": 0.5 } } ] },
+                  { "name": "Lamp", "active": false }
+                """;
+            PlayerRun run = Game.Load(StoryGame.Json(objects, """[ { "areaID": "intro", "storyBook": "repeat" } ]"""), 0.9f);
+            Assert.True(StoryGame.Active("Lamp"));
+
+            run.Step(0.3f);
+            Assert.False(StoryGame.Active("Lamp"));
+            Assert.Contains(Runtime.Log, l => l.EndsWith("Restarting action area: Intro"));
+
+            run.Step(0.6f);
             Assert.True(StoryGame.Active("Lamp"));
         }
     }

@@ -13,7 +13,7 @@ namespace Tests
               { "charID": 32, "advance": 4 } ]
             """;
 
-        static string Scene(string text, string fields, string lookup = "")
+        static string Scene(string text, string fields, string lookup = "", string renderer = "", string objects = "")
         {
             return $$"""
             {
@@ -29,8 +29,8 @@ namespace Tests
                 { "type": "RallanorFontManager", "name": "fonts", "fields": { "availableFonts": [ { "asset": "latin" }, { "asset": "digits" } ] } }
               ],
               "scenes": [ { "name": "Text", "objects": [
-                { "name": "Label", "components": [ { "type": "RallanorTextMesh", "fields": { "text": "{{text}}", "fontSize": 1, "richText": true,
-                  "anchor": "UpperLeft", {{lookup}} {{fields}} } } ] } ] } ]
+                { "name": "Label", "components": [ {{renderer}} { "type": "RallanorTextMesh", "fields": { "text": "{{text}}", "fontSize": 1, "richText": true,
+                  "anchor": "UpperLeft", {{lookup}} {{fields}} } } ] } {{objects}} ] } ]
             }
             """;
         }
@@ -85,6 +85,19 @@ namespace Tests
             Mesh mesh = MeshOf("11", "", "\"fontLookup\": { \"asset\": \"fonts\" },");
 
             Assert.Equal(8, mesh.vertices.Length);
+            Assert.Equal("digits", Build.FindInScenes("Label").GetComponent<RallanorTextMesh>().font.name);
+        }
+
+        [Fact]
+        public void FontLookupKeepsTheProjectMaterialTheLabelsRendererSharesWithOthers()
+        {
+            const string Sdf = """{ "type": "MeshRenderer", "fields": { "sharedMaterial": { "asset": "sdf" } } }""";
+            Game.Load(Scene("11", "", "\"fontLookup\": { \"asset\": \"fonts\" },", Sdf + ",",
+                $$""", { "name": "Sign", "components": [ {{Sdf}} ] }"""), 0.2f);
+
+            Material shared = Build.FindInScenes("Sign").GetComponent<Renderer>().sharedMaterial;
+            Assert.True(shared != null, "the sign's material was destroyed");
+            Assert.Equal("sdf", shared.name);
             Assert.Equal("digits", Build.FindInScenes("Label").GetComponent<RallanorTextMesh>().font.name);
         }
     }
