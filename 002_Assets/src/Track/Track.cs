@@ -148,11 +148,11 @@ public class Track : MonoBehaviour {
         List<TransformSortEntry> pathEntries = new List<TransformSortEntry>();
 
         for (int i = transform.childCount - 1; i >= 0; i--) {
-            int num;
+            int index;
             Transform child = transform.GetChild(i);
 
-            if (Int32.TryParse(child.gameObject.name, out num)) {
-                pathEntries.Add(new TransformSortEntry(child, num));
+            if (Int32.TryParse(child.gameObject.name, out index)) {
+                pathEntries.Add(new TransformSortEntry(child, index));
             }
         }
 

@@ -338,18 +338,18 @@ public class SoundGroup : MonoBehaviour
         // currently only runs if a sound has stopped playing, to check if we should fade out exclusive sounds.
         if (checkForStopped && isExclusive)
         {
-            var flag = true;
+            var allStopped = true;
             
             for (int i = 0; i < audioSources.Length; i++)
             {
                 if (!audioSources[i].isPlaying)
                     continue;
                 
-                flag = false;
+                allStopped = false;
                 break;
             }
             
-            if (flag)
+            if (allStopped)
             {
                 OnStopExclusive();
             }

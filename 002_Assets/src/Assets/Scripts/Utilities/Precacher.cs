@@ -47,8 +47,8 @@ public class Precacher : MonoBehaviour
             string text = string.Empty;
             if (this.currentDownload != null)
             {
-                int num = Mathf.FloorToInt(this.currentDownload.progress * 100f);
-                text = string.Format("{0} % ({1} of {2})", num, this.bundlesPrecached + 1, this.bundlesToPrecache);
+                int percent = Mathf.FloorToInt(this.currentDownload.progress * 100f);
+                text = string.Format("{0} % ({1} of {2})", percent, this.bundlesPrecached + 1, this.bundlesToPrecache);
             }
             if (this.subStatusText.text != text)
             {
@@ -129,12 +129,12 @@ public class Precacher : MonoBehaviour
         this.bundlesToPrecache = 0;
         this.bundlesPrecached = 0;
         IEnumerable<string> bundleEnumerator = PatchManager.Instance.GetAssetBundlePrefixes();
-        foreach (string current in bundleEnumerator)
+        foreach (string bundle in bundleEnumerator)
         {
-            if (this.neededBundles.Contains(current))
+            if (this.neededBundles.Contains(bundle))
             {
-                string assetBundleURL = PatchManager.Instance.GetAssetBundleURL(current);
-                Hash128 version = PatchManager.Instance.GetVersion(current);
+                string assetBundleURL = PatchManager.Instance.GetAssetBundleURL(bundle);
+                Hash128 version = PatchManager.Instance.GetVersion(bundle);
                 if (!Caching.IsVersionCached(assetBundleURL, version))
                 {
                     this.bundlesToPrecache++;
@@ -142,13 +142,13 @@ public class Precacher : MonoBehaviour
             }
         }
         bundleEnumerator = PatchManager.Instance.GetAssetBundlePrefixes();
-        foreach (string current2 in bundleEnumerator)
+        foreach (string bundle in bundleEnumerator)
         {
-            if (this.neededBundles.Contains(current2))
+            if (this.neededBundles.Contains(bundle))
             {
-                string assetBundleURL2 = PatchManager.Instance.GetAssetBundleURL(current2);
-                Hash128 version2 = PatchManager.Instance.GetVersion(current2);
-                uint crc = PatchManager.Instance.GetCrc(current2);
+                string assetBundleURL = PatchManager.Instance.GetAssetBundleURL(bundle);
+                Hash128 version = PatchManager.Instance.GetVersion(bundle);
+                uint crc = PatchManager.Instance.GetCrc(bundle);
                 if (!Caching.ready && this.statusText != null)
                 {
                     this.statusText.text = "Waiting for cache...";
@@ -157,25 +157,25 @@ public class Precacher : MonoBehaviour
                 {
                     yield return null;
                 }
-                if (Caching.IsVersionCached(assetBundleURL2, version2))
+                if (Caching.IsVersionCached(assetBundleURL, version))
                 {
-                    Caching.MarkAsUsed(assetBundleURL2, version2);
+                    Caching.MarkAsUsed(assetBundleURL, version);
                 }
                 else
                 {
                     if (this.statusText != null)
                     {
-                        this.statusText.text = "Downloading " + current2;
+                        this.statusText.text = "Downloading " + bundle;
                     }
-                    this.currentDownload = WWW.LoadFromCacheOrDownload(assetBundleURL2, version2, crc);
+                    this.currentDownload = WWW.LoadFromCacheOrDownload(assetBundleURL, version, crc);
                     yield return this.currentDownload;
                     if (!string.IsNullOrEmpty(this.currentDownload.error))
                     {
                         Debug.LogError("Unable to download asset bundle: " + this.currentDownload.error);
                         break;
                     }
-                    Caching.MarkAsUsed(assetBundleURL2, version2);
-                    if (current2 != "Shared")
+                    Caching.MarkAsUsed(assetBundleURL, version);
+                    if (bundle != "Shared")
                     {
                         this.currentDownload.assetBundle.Unload(false);
                     }
