@@ -85,7 +85,7 @@ public class FarmPlayerPathFind : PlayerState
             }
             else
             {
-                player.Transition<FarmPlayerPathFind>(new FarmPlayerIdle((Transform)null));
+                player.Transition<FarmPlayerPathFind>(new FarmPlayerIdle(null));
             }
 
             if (callback != null)

@@ -263,7 +263,7 @@ public class Shadow : MonoBehaviour
         }
 
 
-        shadowObj = (GameObject)Instantiate(shadowPrefab);
+        shadowObj = Instantiate(shadowPrefab);
         shadowObj.transform.parent = transform;
         shadowObj.transform.localPosition = new Vector3(0, (height/scaleY), 0);
         shadowObj.transform.localRotation = Quaternion.Euler(90, 0, 0);

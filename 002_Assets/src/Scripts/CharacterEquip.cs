@@ -132,7 +132,7 @@ public class CharacterEquip : MonoBehaviour {
 
             if (equipped.Length > 0 && didChange && equipmentReloadParticlesPrefab != null) {
                 var rotation = equipmentReloadParticlesPrefab.transform.rotation;
-                var particles = Instantiate(equipmentReloadParticlesPrefab, transform.position, transform.rotation) as GameObject;
+                var particles = Instantiate(equipmentReloadParticlesPrefab, transform.position, transform.rotation);
                 particles.transform.localRotation = rotation;
             }
         }
@@ -225,7 +225,7 @@ public class CharacterEquip : MonoBehaviour {
         var prefab = CustomizeItemRegister.FindPrefab(prefabName);
         GameObject g = null;
         if (prefab != null) {
-            g = Instantiate(prefab) as GameObject;
+            g = Instantiate(prefab);
             var localPos = g.transform.position;
             var localRot = g.transform.rotation;
             var localScale = g.transform.localScale;

@@ -42,7 +42,7 @@ public class FarmPlayer : RenvoVex.PlayerOwner
 
         if (stateMachine.state == null)
         {
-            stateMachine.SetNewState(new FarmPlayerIdle((Transform)null));
+            stateMachine.SetNewState(new FarmPlayerIdle(null));
         }
     }
 

@@ -39,7 +39,7 @@ public class CharacterSelection : RalvonexNFC
 			{
 				attachedPlayers[i] = null;
 
-				GameObject toy = (GameObject)Instantiate(toyPrefabs[i], toyLocations[i].position, toyLocations[i].rotation);
+				GameObject toy = Instantiate(toyPrefabs[i], toyLocations[i].position, toyLocations[i].rotation);
 				toy.transform.parent = transform;
 				toy.name = toyPrefabs[i].name;
 
@@ -127,7 +127,7 @@ public class CharacterSelection : RalvonexNFC
 
 		if (attachedPlayers[foundToyIndex] == null)
 		{
-			GameObject newPlayerObj = (GameObject)Instantiate(playerPrefab, foundToy.transform.position, foundToy.transform.rotation);
+			GameObject newPlayerObj = Instantiate(playerPrefab, foundToy.transform.position, foundToy.transform.rotation);
 			foundToy.transform.parent = newPlayerObj.transform;
 
 			newPlayerObj.transform.parent = null;

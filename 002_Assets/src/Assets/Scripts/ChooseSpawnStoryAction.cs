@@ -273,7 +273,7 @@ public class ChooseSpawnStoryAction : StoryAction
 
 		//Hack to disable the start on ground script
 		if (prefab != null){
-			spawnedChoice = (GameObject)GameObject.Instantiate(prefab); 
+			spawnedChoice = GameObject.Instantiate(prefab); 
 			spawnedChoice.transform.parent = parent;
 			spawnedChoice.transform.localPosition = localPosition;
 			spawnedChoice.transform.localRotation = Quaternion.Euler( localRotation );

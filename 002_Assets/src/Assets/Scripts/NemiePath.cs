@@ -60,7 +60,7 @@ public class NemiePath : Track {
                 num2 = path.Length - 1;
             }
         }
-        float d = s - (float)num;
+        float d = s - num;
         Vector3 a = Vector3.Lerp(spline.Path[num], spline.Path[num2], d);
         Vector3 b;
         if (useLocals) {

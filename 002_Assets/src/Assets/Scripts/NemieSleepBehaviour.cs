@@ -30,7 +30,7 @@ public class NemieSleepBehaviour : NemieBehaviour
 
         if (this.sleepingParticles != null)
         {
-            this.spawnedSleepParticles = GameObject.Instantiate(this.sleepingParticles) as GameObject;
+            this.spawnedSleepParticles = GameObject.Instantiate(this.sleepingParticles);
             var localPos = this.spawnedSleepParticles.transform.localPosition;
             var localRot = this.spawnedSleepParticles.transform.localRotation;
             

@@ -182,7 +182,7 @@ public class UnitWalkEvents : MonoBehaviour
                 }
                 if (this.gameObject.GetComponent<AudioSource>() != null && player.SlidingSound != null)
                 {
-                    this.gameObject.GetComponent<AudioSource>().clip = player.SlidingSound as AudioClip;
+                    this.gameObject.GetComponent<AudioSource>().clip = player.SlidingSound;
                     this.gameObject.GetComponent<AudioSource>().loop = true;
                     this.gameObject.GetComponent<AudioSource>().Play();
                 }

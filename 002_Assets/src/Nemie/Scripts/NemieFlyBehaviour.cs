@@ -131,7 +131,7 @@ public class NemieFlyBehaviour : NemieBehaviour
 				t = me.transform;
 			}
 			
-			GameObject clone = GameObject.Instantiate(equip.prefab) as GameObject;
+			GameObject clone = GameObject.Instantiate(equip.prefab);
 			// Transform local properties will be overridden by the 'parent' space, and we want to retain the prefabs
 			// local values, to provide absolute values in the parent space.
 	 		Vector3 localPosition = clone.transform.localPosition + equip.localOffset;

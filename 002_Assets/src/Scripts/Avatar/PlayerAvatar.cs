@@ -18,7 +18,7 @@ namespace RenvoVex
                 Destroy(current);
             }
 
-            current = (GameObject)GameObject.Instantiate(prefabAvatar);
+            current = GameObject.Instantiate(prefabAvatar);
             current.transform.parent = transform;
             current.transform.localPosition = Vector3.zero;
             current.transform.localRotation = Quaternion.identity;

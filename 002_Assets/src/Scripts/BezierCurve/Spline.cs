@@ -462,11 +462,11 @@ public class Spline {
         resultPoint = Vector3.zero;
 
         int pathCount = PathLength;
-        float div = (float)subdivides;
+        float div = subdivides;
 
         //search segments first
         for (int i = 0; i < pathCount; i++) {
-            float baseS = (float)i;
+            float baseS = i;
             if (searchLast && i == pathCount - 1) {
                 subdivides++; //we do this if we want to search to the end of the path
             }
@@ -522,7 +522,7 @@ public class Spline {
         float s = 0;
         Vector3 prev = path[0];
 
-        float div = 1f / (float)iterations;
+        float div = 1f / iterations;
 
         for (int i = 0; i < path.Length; i++) {
             for (int j = 0; j < iterations; j++) {

@@ -113,7 +113,7 @@ public class StoryTextController : MonoBehaviour {
             string onlyLetters = SeparateLettersFromText(words[i], out specialChars);
 
 
-			GameObject wordClone = (GameObject)Instantiate(textPrefab, transform.position, transform.rotation);
+			GameObject wordClone = Instantiate(textPrefab, transform.position, transform.rotation);
             
             textMeshClones[i] = wordClone;    //save a clone of the textmesh
 
@@ -151,7 +151,7 @@ public class StoryTextController : MonoBehaviour {
             //-------------------
             if(specialChars != null)
             {
-                GameObject specCharClone = (GameObject)Instantiate(textPrefab, transform.position, transform.rotation);
+                GameObject specCharClone = Instantiate(textPrefab, transform.position, transform.rotation);
                 specCharClone.transform.localScale = Vector3.one;
                     //Setup
                 RallanorTextMesh rallanorTextMeshSpecChar = specCharClone.GetComponent<RallanorTextMesh>();

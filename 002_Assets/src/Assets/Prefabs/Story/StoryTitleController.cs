@@ -45,7 +45,7 @@ public class StoryTitleController : MonoBehaviour {
     public void SetTitle(string titleText, float fadeTime)
     {
         
-        GameObject textClone = (GameObject)Instantiate(textPrefab, titleParent.transform.position, titleParent.transform.rotation);
+        GameObject textClone = Instantiate(textPrefab, titleParent.transform.position, titleParent.transform.rotation);
         textClone.transform.parent = titleParent.transform; // clone of the textmesh is childed to the sentence (so they move together when animated)
         textClone.transform.localScale = Vector3.one; // the text needs to be one to cascade properly
         RallanorTextMesh rallanorStartText = textClone.GetComponent<RallanorTextMesh>();
@@ -78,7 +78,7 @@ public class StoryTitleController : MonoBehaviour {
 
         for (int i = 0; i < icons.Length; i++)
         {
-            GameObject iconClone = (GameObject)Instantiate(iconPrefab, transform.position, transform.localRotation);
+            GameObject iconClone = Instantiate(iconPrefab, transform.position, transform.localRotation);
             iconClone.transform.localScale = Vector3.one;
 
             SpriteRenderer spriteClone = iconClone.GetComponent<SpriteRenderer>();

@@ -91,7 +91,7 @@ public class CopyStoryAction : SimpleStoryAction
 
         //Copy the object if found.
         if(objectToCopy != null) {
-            spawnedObject = UnityEngine.Object.Instantiate(objectToCopy) as GameObject;
+            spawnedObject = UnityEngine.Object.Instantiate(objectToCopy);
 
             spawnedObject.transform.SetParent(parentTransform);
             if(newPosition) {

@@ -974,7 +974,7 @@ public class StoryActionArea : PlayerActionArea
 				{
 					spawnedCharacter.characterObject.transform.parent = null;
 
-					var state = new FarmPlayerIdle((Transform)null);
+					var state = new FarmPlayerIdle(null);
 					var playerCharacter = spawnedCharacter.characterObject.GetComponent<FarmPlayer>();
 					playerCharacter.stateMachine.SetNewState(state);
 

@@ -602,7 +602,7 @@ public class TrackFollower : MonoBehaviour, IResetable
 			step = -step;
 		}
 		Vector3 prevPosition;
-		double lastFoundS = (double)s;
+		double lastFoundS = s;
 		bool found = false;
 		float splinePathLength = track.splinePathLength;
 		bool isLoopable = track.loopable;

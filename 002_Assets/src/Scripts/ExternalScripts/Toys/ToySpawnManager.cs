@@ -262,11 +262,11 @@ public class ToySpawnManager : RalvonexNFC
         }
 
 
-        GameObject newToy = (GameObject)GameObject.Instantiate(toyPrefab, position, rotation);
+        GameObject newToy = GameObject.Instantiate(toyPrefab, position, rotation);
 
         if (SpawnEffect != null)
         {
-            GameObject effect = (GameObject)GameObject.Instantiate(SpawnEffect, position, Quaternion.identity);
+            GameObject effect = GameObject.Instantiate(SpawnEffect, position, Quaternion.identity);
             effect.transform.parent = newToy.transform;
         }
 

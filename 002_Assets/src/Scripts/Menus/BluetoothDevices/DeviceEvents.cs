@@ -47,7 +47,7 @@ public class DeviceEvents : MonoBehaviour
         int freeSlot = GetEmptySlotIndex();
 
         // Align icons by spacing around current slots
-        GameObject go = (GameObject)Instantiate(statusIconPrefab);
+        GameObject go = Instantiate(statusIconPrefab);
         go.transform.parent = transform;
         go.transform.localPosition = new Vector3(iconSpacing * freeSlot, -iconSpawnYOffset, 0f);
         go.transform.localRotation = Quaternion.identity;

@@ -1435,7 +1435,7 @@ public sealed class Nemie : MonoBehaviour {
                 velocity += currPos - lastPositions[i];
             }
 
-            velocity /= (float)lastPositions.Length;
+            velocity /= lastPositions.Length;
             float velocityMag = velocity.magnitude;
             if (velocityMag != 0) velocity /= velocityMag;
 

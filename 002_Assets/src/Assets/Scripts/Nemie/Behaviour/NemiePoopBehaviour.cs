@@ -108,7 +108,7 @@ public class NemiePoopBehaviour : NemieBehaviour
 
 		Quaternion poopRotation = Quaternion.Euler(0, transform.eulerAngles.y, 0);
 
-		GameObject spawnedPoop = (GameObject)Instantiate(poopPrefab);
+		GameObject spawnedPoop = Instantiate(poopPrefab);
 
 		Quaternion prefabRotation = spawnedPoop.transform.localRotation;
 

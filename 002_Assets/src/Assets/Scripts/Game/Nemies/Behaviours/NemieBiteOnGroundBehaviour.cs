@@ -186,7 +186,7 @@ public class NemieBiteOnGroundBehaviour : NemieHuntOnGroundBehaviour
 				spawnParent = transform;
 			}
 
-			GameObject spawnedObject = Object.Instantiate( spawnPrefab ) as GameObject;
+			GameObject spawnedObject = Object.Instantiate( spawnPrefab );
 
 			Vector3 localPosition	= spawnedObject.transform.localPosition;
 			Quaternion localRotation	= spawnedObject.transform.localRotation;
@@ -207,7 +207,7 @@ public class NemieBiteOnGroundBehaviour : NemieHuntOnGroundBehaviour
 			Transform parent = biteTarget;
 			if ( parent != null )
 			{
-				GameObject spawnedObject = Object.Instantiate( particleEffectPrefab ) as GameObject;
+				GameObject spawnedObject = Object.Instantiate( particleEffectPrefab );
 				spawnedObject.transform.position = parent.position;
 			}
 		}

@@ -62,7 +62,7 @@ public class NemieBounceBehaviour : NemieBehaviour
 
 		animator = me.GetComponentInChildren< Animator >();
 		timer = 0.0f;
-		timePerJump = activeTime / (float)jumpCount;
+		timePerJump = activeTime / jumpCount;
 		colliderRadius = 0.0f;
 		colliderOffset = 0.0f;
 		sphereCollider = me.GetComponent< Collider >() as SphereCollider;
@@ -79,7 +79,7 @@ public class NemieBounceBehaviour : NemieBehaviour
 		}
 
 		float totalDistance = Vector3.Distance( me.transform.position, other.transform.position );
-		distancePerJump = totalDistance / (float)jumpCount;
+		distancePerJump = totalDistance / jumpCount;
 		alreadyCollided = false;
 
 		lastJumpTarget = new Vector3[jumpCount];
@@ -177,7 +177,7 @@ public class NemieBounceBehaviour : NemieBehaviour
 
 			if ( jumpIndex < hitJumpIndex )
 			{
-				jumpTarget = other.transform.position - toOtherNemie * distancePerJump * (float)(hitJumpIndex - jumpIndex);
+				jumpTarget = other.transform.position - toOtherNemie * distancePerJump * (hitJumpIndex - jumpIndex);
 				jumpDirection = toOtherNemie;
 			}
 			else
@@ -202,7 +202,7 @@ public class NemieBounceBehaviour : NemieBehaviour
 				this.PerformCollisionResponse( other );
 			}
 
-			jumpTarget = lastJumpPosition + lastJumpDirection * distancePerJump * (float)(jumpIndex - (hitJumpIndex + hitCount - 1));
+			jumpTarget = lastJumpPosition + lastJumpDirection * distancePerJump * (jumpIndex - (hitJumpIndex + hitCount - 1));
 			jumpDirection = lastJumpDirection;
 		}
 

@@ -42,7 +42,7 @@ public class NemieCreatePrefabBehavior : NemieBehaviour
 
 		if ( prefab != null )
 		{
-			GameObject go = Object.Instantiate( prefab ) as GameObject;
+			GameObject go = Object.Instantiate( prefab );
 
 			if ( randomRotation )
 			{

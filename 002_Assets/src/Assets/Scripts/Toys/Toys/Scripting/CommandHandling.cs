@@ -262,7 +262,7 @@ static public class Utility
 
 	public static float RandomFloat ()
 	{
-		return (float)RandomUInt() * 2.32830643653869629E-10f;
+		return RandomUInt() * 2.32830643653869629E-10f;
 	}
 
 	public static float RandomFloat (float max)

@@ -25,13 +25,13 @@ public static class MobileHelper {
 
     public static float XInches {
         get {
-            return (float)Screen.currentResolution.width / Screen.dpi;
+            return Screen.currentResolution.width / Screen.dpi;
         }
     }
 
     public static float YInches {
         get {
-            return (float)Screen.currentResolution.height / Screen.dpi;
+            return Screen.currentResolution.height / Screen.dpi;
         }
     }
 }

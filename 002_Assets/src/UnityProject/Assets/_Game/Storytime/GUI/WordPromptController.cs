@@ -68,7 +68,7 @@ public class WordPromptController : MonoBehaviour {
 			totalWidth = 0f;
 			for (int i = 0; i < word.Length; i++) {
 				if (GetSprite.getSprite.LetterExists(word[i])){
-					GameObject go = GameObject.Instantiate(letterPrefab, this.transform.position, this.transform.rotation) as GameObject;
+					GameObject go = GameObject.Instantiate(letterPrefab, this.transform.position, this.transform.rotation);
 					go.transform.parent = this.transform;
 					WordPromptLetterController letterController = go.GetComponent<WordPromptLetterController>();
 					if (letterController != null) {

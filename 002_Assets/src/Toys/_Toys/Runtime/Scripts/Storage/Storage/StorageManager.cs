@@ -16,7 +16,7 @@ public static class Storage {
     public static StorageBase Active {
         get { return active; }
         set {
-            if ((object)active != (object)value) {
+            if (active != value) {
                 // Use of the == operator here was considered at first, but since comparing
                 // against null is the most common case, this being a static class, a class
                 // instance compare to null might not properly compare the macro-ed null 
