@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Tests
 {
-    // J25: the boot spawns the bee as the player and enters the starting area, here the character selection room;
+    // The boot spawns the bee as the player and enters the starting area, here the character selection room;
     // there a character toy scanned on the NFC reader becomes the active character and walks to the selected spot.
     public class CharacterSelectionTests
     {

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Tests
 {
-    // J35: the exit dialogs. ExitDialogue: a home button toggles its window; Escape while it is open confirms and
+    // The exit dialogs. ExitDialogue: a home button toggles its window; Escape while it is open confirms and
     // quits. ExitMenu: the UI home button opens the exit dialog (Android; no quitting on iPhone/tvOS); Escape quits.
     public class ExitDialogTests
     {

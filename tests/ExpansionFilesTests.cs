@@ -2,7 +2,7 @@ using Xunit;
 
 namespace Tests
 {
-    // J2: the Android expansion-file (OBB) downloader of scene 0. Its state is static, so each run is a fresh app start.
+    // The Android expansion-file (OBB) downloader of scene 0. Its state is static, so each run is a fresh app start.
     public class ExpansionFilesTests
     {
         static string Build(string input)

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Tests
 {
-    // J12: a GUI marker (ObjectGUILocator) stays over the world object it tracks (ObjectTracker), seen through the
+    // A GUI marker (ObjectGUILocator) stays over the world object it tracks (ObjectTracker), seen through the
     // GUI camera (GUICamera "UI"), and hides while the tracker is invisible.
     public class GUIMarkerTests
     {

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Tests
 {
-    // J11: GUI objects animate in and out, windows stack while open, and a tap reaches them through the tap pipeline.
+    // GUI objects animate in and out, windows stack while open, and a tap reaches them through the tap pipeline.
     public class GUIWindowTests
     {
         // GUI camera 4:3: CameraRatioSelector makes it 460 high, so screen centre (512, 384) is world (0, 0).

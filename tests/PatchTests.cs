@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Tests
 {
-    // J3: the Precacher scene asks PatchManager for the app and asset versions on the download server (the build's
+    // The Precacher scene asks PatchManager for the app and asset versions on the download server (the build's
     // "server" folder stands in for http://release.storyapp.example/), caches the needed bundles and moves on.
     public class PatchTests
     {

@@ -47,7 +47,7 @@ namespace Tests
         }
     }
 
-    // J24: a tap on the ground (claimed by the player's TapLayer) gives the free player state a NavMeshAgent
+    // A tap on the ground (claimed by the player's TapLayer) gives the free player state a NavMeshAgent
     // destination, and the player walks there; a tap on an interactable interacts instead.
     public class PlayerWalkTests
     {

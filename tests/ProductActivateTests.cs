@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Tests
 {
-    // J4: the desktop product activation scene. On Windows and macOS it needs the licence file; other platforms pass.
+    // The desktop product activation scene. On Windows and macOS it needs the licence file; other platforms pass.
     public class ProductActivateTests
     {
         const string Scene = """

@@ -2,7 +2,7 @@ using Xunit;
 
 namespace Tests
 {
-    // J5: Splash.Awake classifies the device and sets the quality level; the characters' Shadow components of the next
+    // Splash.Awake classifies the device and sets the quality level; the characters' Shadow components of the next
     // scene draw the shadow that level allows. The quality's shadow mode is static, so each run is a fresh app start.
     public class QualityTests
     {

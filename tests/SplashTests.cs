@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Tests
 {
-    // J1: the boot splash in scene 0 waits for the expansion files (J2), loads scene buildIndex+1 and leaves once the
+    // The boot splash in scene 0 waits for the expansion files, loads scene buildIndex+1 and leaves once the
     // game is ready. Every run is a fresh app start (Game.Play): Splash and the downloader keep their state in statics.
     public class SplashTests
     {

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Tests
 {
-    // J10: the tap sequencer polls the pointer, hands the touch to the highest-priority handler, and the camera's
+    // The tap sequencer polls the pointer, hands the touch to the highest-priority handler, and the camera's
     // tap control raycasts the colliders and sends them OnTouch(TouchEvent).
     public class TapDispatchTests
     {
