@@ -23,10 +23,10 @@ public class FallWithGravity : MonoBehaviour
 	// Use this for initialization
 	void Start ()
     {
-        GetGroundInformation();
         objectDirection = transform.forward;
         objectDirection.y = 0;
         objectDirection.Normalize();
+        GetGroundInformation();
         objectOriginalRotation = transform.rotation;
     }
 
