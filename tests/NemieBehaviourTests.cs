@@ -83,5 +83,27 @@ namespace Tests
             Assert.DoesNotContain("Exception", output);
             Assert.Contains("Base_Nemie(Clone)/Nemie.ActiveBehaviour = null", output);
         }
+
+        [Fact]
+        public void APoopLandingOnASlopeTipsForwardDownTheSlopeItFaces()
+        {
+            // Nemie A poops at once; the poop, turned to face +x, falls onto ground that slopes 20 degrees down towards +x
+            // and tips forward, its nose down the slope.
+            string output = Game.Play(WordGame.Scene("""
+                { "seconds": 3.5,
+                  "layers": { "8": "Ground" },
+                  "prefabs": [ { "objects": [ { "name": "Poop", "rotation": [0, 90, 0] } ] },
+                    { "objects": [ { "name": "Nemie_A", "components": [
+                      { "type": "NemieSpecialInteraction", "fields": { "defaultBehaviours": [ { "chance": 1, "behaviour": { "ref": "Nemie_A" } } ] } },
+                      { "type": "NemiePoopBehaviour", "fields": { "poopPrefab": { "prefab": "Poop" }, "groundLayers": [ "Ground" ], "activeTime": 1 } } ] } ] } ],
+                  "objects": [ { "name": "Slope", "layer": 8, "position": [-2, 0, 0], "rotation": [0, 0, -20],
+                    "components": [ { "type": "BoxCollider", "fields": { "size": [4, 0.2, 4] } } ] } ],
+                  "input": [ { "time": 2.0, "mouse": "down", "x": 402, "y": 384 }, { "time": 2.1, "mouse": "up", "x": 402, "y": 384 } ],
+                  "print": [ "Poop(Clone)/Transform.position", "Poop(Clone)/Transform.forward" ] }
+                """));
+
+            Assert.Contains("Poop(Clone)/Transform.position = (-2.0, 0.1, 0.0)", output);
+            Assert.Contains("Poop(Clone)/Transform.forward = (1.0, -0.2, 0.0)", output);
+        }
     }
 }
